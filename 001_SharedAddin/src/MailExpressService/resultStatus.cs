@@ -1,0 +1,23 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace SharedAddin.MailExpressService;
+[Serializable]
+[GeneratedCode("System.Xml", "2.0.50727.5485")]
+[XmlType(Namespace = "mailexpress.caldavel.com")]
+public enum resultStatus
+{
+    OK,
+    FileSystemError,
+    InvalidReference,
+    TerminalState,
+    InvalidIndex,
+    InvalidDigest,
+    LicenseUnavailable,
+    Complete,
+    IOError,
+    PolicyFailure,
+    InvalidRequest,
+    ICAPViolation
+}

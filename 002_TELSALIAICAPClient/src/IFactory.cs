@@ -1,0 +1,10 @@
+namespace TELSALIA.ICAP.Client {
+    /// <summary>
+    /// Creates clients and settings objects without naming their concrete types.
+    /// </summary>
+    interface IFactory {
+        IICAPClient CreateClient();
+
+        IICAPSettings CreateSettings();
+    }
+}
