@@ -66,27 +66,27 @@ namespace TELSALIA.ICAP.Client.Impl
         }
         public IICAPResponse Respmod(string filePath, IICAPSettings settings)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), settings);
         }
         public IICAPResponse Respmod(byte[] fileContents, IICAPSettings settings)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(new MemoryStream(fileContents), settings);
         }
         public IICAPResponse Respmod(Stream fileStream, IICAPSettings settings)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(fileStream, settings);
         }
         public IICAPResponse Respmod(string filePath, string profileName)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), profileManager.GetConfigurationProfile(profileName));
         }
         public IICAPResponse Respmod(byte[] fileContents, string profileName)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(new MemoryStream(fileContents), profileManager.GetConfigurationProfile(profileName));
         }
         public IICAPResponse Respmod(Stream fileStream, string profileName)
         {
-            throw new NotImplementedException();
+            return RespmodImpl(fileStream, profileManager.GetConfigurationProfile(profileName));
         }
         public void SetConfigurationProfile(string profileName, IICAPSettings settings)
         {
@@ -391,6 +391,16 @@ namespace TELSALIA.ICAP.Client.Impl
             // This overwrites Method on the caller's settings object, and the change persists
             // after the call.
             settings.Method = "REQMOD";
+            return ICAPMethodImpl(fileStream, settings);
+        }
+
+        private IICAPResponse RespmodImpl(Stream fileStream, IICAPSettings settings)
+        {
+            if (settings == null)
+                throw new ArgumentNullException("settings should not be null");
+
+            // As in ReqmodImpl, Method is overwritten on the caller's settings object.
+            settings.Method = "RESPMOD";
             return ICAPMethodImpl(fileStream, settings);
         }
 

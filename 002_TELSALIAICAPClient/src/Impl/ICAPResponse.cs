@@ -19,16 +19,28 @@ namespace TELSALIA.ICAP.Client.Impl
         /// These properties are never set by ICAPClient, so they stay at their initial values.
         /// </summary>
         public IDictionary AdditionalCapturedHeaders { get; set; }
+        /// <summary>
+        /// COM view of ResponseBodyStream. Setting it copies the COM stream, from its current
+        /// position, into a new ResponseBodyStream.
+        /// </summary>
         public IStream ResponseBody
         {
             get
             {
-                throw new NotImplementedException();
+                return ResponseBodyStream == null ? null : new ComStream(ResponseBodyStream);
             }
 
             set
             {
-                throw new NotImplementedException();
+                if (value == null)
+                {
+                    ResponseBodyStream = null;
+                    return;
+                }
+                var copy = new MemoryStream();
+                value.CopyTo(new ComStream(copy), long.MaxValue, IntPtr.Zero, IntPtr.Zero);
+                copy.Seek(0, SeekOrigin.Begin);
+                ResponseBodyStream = copy;
             }
         }
         public Stream ResponseBodyStream { get; set; }

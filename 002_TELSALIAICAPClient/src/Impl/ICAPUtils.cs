@@ -77,13 +77,10 @@ namespace TELSALIA.ICAP.Client.Impl
             while (fileStream.Position < fileStream.Length)
             {
                 SendStreamPortionInChunk(fileStream, stream.WriteStream, maxChunkSize);
-                // If the server replies early, sending stops without a zero chunk, and the reply
-                // is read as the final answer.
-                if (stream.ReadStream.DataAvailable)
-                {
-                    return;
-                }
             }
+
+            // The zero chunk is always sent, even when the server has started to answer (an echo
+            // service replies while it still receives), since the server waits for it.
 
             SendZeroChunk(stream.WriteStream);
         }
