@@ -196,6 +196,61 @@ namespace DBUtility.DatabaseHandler
             return pStatement;
         }
 
+        /// <summary>
+        /// Runs a query that returns the size in bytes as one value. As in ResolveDatabaseSize, any
+        /// failure gives a null size and a message; on success the message is null.
+        /// </summary>
+        protected Tuple<DatabaseSize, string> ResolveDatabaseSizeByQuery(DatabaseConnection pDatabaseConnection, string pQuery, string pNoDataMessage)
+        {
+            if (pDatabaseConnection == null)
+            {
+                throw new ArgumentNullException("pDatabaseConnection");
+            }
+
+            try
+            {
+                using (DbCommand cmd = pDatabaseConnection.CreateCommand())
+                {
+                    cmd.Connection = pDatabaseConnection.Connection;
+                    cmd.CommandText = pQuery;
+                    object sizeInBytes = cmd.ExecuteScalar();
+                    if (sizeInBytes == null || sizeInBytes is DBNull)
+                    {
+                        return new Tuple<DatabaseSize, string>(null, pNoDataMessage);
+                    }
+                    return new Tuple<DatabaseSize, string>(new DatabaseSize(Convert.ToDecimal(sizeInBytes, CultureInfo.InvariantCulture)), null);
+                }
+            }
+            catch (Exception e)
+            {
+                string message = DBUtilityStrings.DatabaseSizeUnexpectedError;
+                Logger.Error(message, e);
+                return new Tuple<DatabaseSize, string>(null, message);
+            }
+        }
+
+        /// <summary>
+        /// Runs a query that returns the connection's user and compares it with the configured user
+        /// name, ignoring case.
+        /// </summary>
+        protected bool ValidateCurrentUserByQuery(DatabaseConnection pDatabaseConnection, string pQuery)
+        {
+            if (pDatabaseConnection == null)
+            {
+                throw new ArgumentNullException("pDatabaseConnection");
+            }
+
+            using (DbCommand cmd = pDatabaseConnection.CreateCommand())
+            {
+                cmd.Connection = pDatabaseConnection.Connection;
+                cmd.CommandText = pQuery;
+                string currentUser = Convert.ToString(cmd.ExecuteScalar(), CultureInfo.InvariantCulture);
+                bool valid = string.Equals(currentUser, DatabaseProperties.UserName, StringComparison.OrdinalIgnoreCase);
+                Logger.Debug("AbstractDatabaseHandler.ValidateCurrentUserByQuery(): " + currentUser + " is " + DatabaseProperties.UserName + ": " + valid);
+                return valid;
+            }
+        }
+
         #endregion
     }
 }
