@@ -121,7 +121,7 @@ namespace SharedAddin.Entity
             // http://msdn.microsoft.com/en-us/library/cc765719.aspx
             // http://msdn.microsoft.com/en-us/library/cc765720.aspx
             // http://msdn.microsoft.com/en-us/library/cc842195.aspx
-            if (Addin.OutlookMajorVersion != (int)OutlookVersion.VERSION_2003)
+            if (Addin.OutlookMajorVersion != (int)OUTLOOK_VERSION.OUTLOOK_2003)
             {
                 unicodeHexCode = string.Format("/{0}", UNICODE_STRING_HEX_CODE);
             }
@@ -148,7 +148,7 @@ namespace SharedAddin.Entity
             pMailItem = null;
 
             // See comments in GetItemsWithProperty
-            if (Addin.OutlookMajorVersion != (int)OutlookVersion.VERSION_2003)
+            if (Addin.OutlookMajorVersion != (int)OUTLOOK_VERSION.OUTLOOK_2003)
             {
                 unicodeHexCode = string.Format("/{0}", UNICODE_STRING_HEX_CODE);
             }
@@ -186,7 +186,7 @@ namespace SharedAddin.Entity
         /// </summary>
         protected static string GetPropertyNamespace()
         {
-            if (Addin.OutlookMajorVersion == (int)OutlookVersion.VERSION_2003)
+            if (Addin.OutlookMajorVersion == (int)OUTLOOK_VERSION.OUTLOOK_2003)
             {
                 return CUSTOM_PROPERTY_NAMESPACE_GUID_2003;
             }

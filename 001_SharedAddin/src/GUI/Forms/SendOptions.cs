@@ -16,6 +16,7 @@ using SharedAddin.Log;
 using SharedAddin.Settings;
 using SharedAddin.Util;
 using Encryption = SharedAddin.Util.Encryption;
+using Encoding = System.Text.Encoding;
 
 #endregion
 
