@@ -20,11 +20,6 @@ namespace SharedAddin.Util
         private const int BYTES_PER_STEP = 1024;
         private const int FRACTION_DIGITS = 2;
         /// <summary>
-        /// FileSizeFormats holds two composite formats separated by this character: the first for
-        /// whole sizes, the second for sizes with a fraction. {0} is the number, {1} the unit.
-        /// </summary>
-        private const char FILE_SIZE_FORMATS_DELIMITER = '|';
-        /// <summary>
         /// Temporary folders are named after a Guid in its 32-digit "N" form.
         /// </summary>
         private const string TEMP_FOLDER_NAME_FORMAT = "N";
@@ -85,8 +80,10 @@ namespace SharedAddin.Util
 
             if (pLocalized)
             {
-                string[] formats = IOUtilsResources.FileSizeFormats.Split(FILE_SIZE_FORMATS_DELIMITER);
-                return string.Format(CultureInfo.CurrentCulture, formats[pFraction ? 1 : 0], size, GetLocalizedUnitName(unit));
+                // FileSizeFormats holds two number formats split as the unit lists are: the first
+                // for whole sizes, the second for sizes with a fraction.
+                string[] formats = IOUtilsResources.FileSizeFormats.Split(PackageSettings.UnitsDelimiter);
+                return size.ToString(formats[pFraction ? 1 : 0], CultureInfo.CurrentCulture) + " " + GetLocalizedUnitName(unit);
             }
 
             return string.Format(CultureInfo.CurrentCulture, "{0} {1}", size, unit);
