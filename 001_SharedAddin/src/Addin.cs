@@ -125,15 +125,15 @@ namespace SharedAddin
         {
             int lcid = pApplication.LanguageSettings.get_LanguageID(Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI);
             var culture = new CultureInfo(lcid);
-            IEnumerable<Assembly> resourceAssemblies = AppDomain.CurrentDomain.GetAssemblies().Where(
-                delegate(Assembly a)
+            IEnumerable<System.Reflection.Assembly> resourceAssemblies = AppDomain.CurrentDomain.GetAssemblies().Where(
+                delegate(System.Reflection.Assembly a)
                 {
                     // Assemblies are matched by manifest module file name, ignoring case.
                     return pAddinAssemblies.ContainsCaseInsensitive(a.ManifestModule.Name);
                 });
 
             resourceAssemblies.ToList().ForEach(
-                delegate(Assembly assembly)
+                delegate(System.Reflection.Assembly assembly)
                 {
                     IEnumerable<Type> resourceTypes = assembly.GetTypes().Where(
                         delegate(Type t)
@@ -414,7 +414,7 @@ namespace SharedAddin
                 {
                     // Without an invitation or a surrogate, the attachments are put back and the
                     // message is sent as ordinary mail.
-                    _preprocessor.RestoreAttachments(pEmail.MailItem, pEmail);
+                    _preprocessor.RestoreAttachments(pEmail.MailItem, pEmail, null);
                 }
             }
         }
@@ -546,9 +546,9 @@ namespace SharedAddin
                 if (ribbonInvalidator != null)
                 {
                     // Invalidation deals with the connection status
-                    ribbonInvalidator.InvalidateExplorerRibbonControls();
+                    ribbonInvalidator.InvalidateExplorerRibbonControls(null);
                     //Force invalidation to avoid problems with undo button
-                    ribbonInvalidator.InvalidateInspectorRibbonControls();
+                    ribbonInvalidator.InvalidateInspectorRibbonControls(null);
                 }
 
                 if (PrimaryCommandBar != null)

@@ -7,6 +7,7 @@ namespace SharedAddin.Entity
     [Flags]
     public enum ADDIN_STATE : int
     {
+        NONE = 0,
         DISCONNECTED = (1 << 0),
         VERSION_MISMATCH = (1 << 1),
         LICENSE_UNAVAILABLE = (1 << 2),

@@ -206,7 +206,7 @@ namespace SharedAddin.Entity
         public bool IsDisabled()
         {
             return (State & (ADDIN_STATE.DISCONNECTED | ADDIN_STATE.NO_POLICY | 
-                             ADDIN_STATE.NO_LOCATIONS | ADDIN_STATE.NO_EXT_KEY | 
+                             ADDIN_STATE.IMPROPER_INITIALIZATION | ADDIN_STATE.LICENSE_UNAVAILABLE | 
                              ADDIN_STATE.VERSION_MISMATCH)) > ADDIN_STATE.NONE;
         }
     

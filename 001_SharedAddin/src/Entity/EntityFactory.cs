@@ -118,18 +118,18 @@ namespace SharedAddin.Entity
                 // that reach a missing assembly end up returning null.
                 if (Addin.OutlookMajorVersion >= 14)
                 {
-                    _assemblyOutlook2010Addin = Assembly.Load(OUTLOOK_2010_ADDIN_ASSEMBLY_NAME);
+                    _assemblyOutlook2010Addin = System.Reflection.Assembly.Load(OUTLOOK_2010_ADDIN_ASSEMBLY_NAME);
                 }
                 else if (Addin.OutlookMajorVersion == 12)
                 {
-                    _assemblyOutlook2007Addin = Assembly.Load(OUTLOOK_2007_ADDIN_ASSEMBLY_NAME);
+                    _assemblyOutlook2007Addin = System.Reflection.Assembly.Load(OUTLOOK_2007_ADDIN_ASSEMBLY_NAME);
                 }
 
                 // The shared ribbon interface assembly is needed for 12 and above, so for 14 it is
                 // loaded alongside the 2010 assembly.
                 if (Addin.OutlookMajorVersion >= 12)
                 {
-                    _assemblySharedRibbonInterface = Assembly.Load(SHARED_RIBBON_INTERFACE_ASSEMBLY_NAME);
+                    _assemblySharedRibbonInterface = System.Reflection.Assembly.Load(SHARED_RIBBON_INTERFACE_ASSEMBLY_NAME);
                 }
             }
             catch (System.Exception e)
@@ -657,7 +657,7 @@ namespace SharedAddin.Entity
         /// <param name="pClassName">Name of the class to instantiate</param>
         /// <param name="pArgs">Arguments used to create the object instance</param>
         /// <returns>An instance of the specified class</returns>
-        private static object InstantiateType(Assembly pAssembly, string pAssemblyName, string pClassName,
+        private static object InstantiateType(System.Reflection.Assembly pAssembly, string pAssemblyName, string pClassName,
             object[] pArgs)
         {
             try
@@ -684,10 +684,10 @@ namespace SharedAddin.Entity
 
         #region Data Members
 
-        private static Assembly _assemblyOutlook2010Addin;
-        private static Assembly _assemblyOutlook2007Addin;
+        private static System.Reflection.Assembly _assemblyOutlook2010Addin;
+        private static System.Reflection.Assembly _assemblyOutlook2007Addin;
 
-        private static Assembly _assemblySharedRibbonInterface;
+        private static System.Reflection.Assembly _assemblySharedRibbonInterface;
 
         #endregion
     }

@@ -35,7 +35,7 @@ namespace SharedAddin.Entity
             try
             {
                 if (pPackage.Files != null &&
-                    pPackage.Files.Count > 0)
+                    pPackage.Files.Length > 0)
                 {
                     foreach (PackageFile packageFile in pPackage.Files)
                     {
@@ -64,7 +64,7 @@ namespace SharedAddin.Entity
             try
             {
                 if (pPackage.Files != null &&
-                    pPackage.Files.Count > 0)
+                    pPackage.Files.Length > 0)
                 {
                     foreach (PackageFile packageFile in pPackage.Files)
                     {

@@ -19,6 +19,16 @@ namespace SharedAddin.Entity
 
         #endregion Fields
 
+        /// <summary>
+        /// Wraps every compose window that Outlook opens from now on.
+        /// </summary>
+        public InspectorManager()
+        {
+            _inspectorWindows = new List<OutlookInspector>();
+            _inspectors = Addin.Application.Inspectors;
+            _inspectors.NewInspector += Inspectors_NewInspector;
+        }
+
         #region Methods (5)
 
         // Public methods (1) 

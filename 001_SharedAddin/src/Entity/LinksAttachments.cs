@@ -467,7 +467,7 @@ namespace SharedAddin.Entity
         /// <param name="pAttachments">The attachments on which the property is to be assigned the given value</param>
         /// <param name="pOriginalFile">The file information object for the original file</param>
         /// <param name="pTmpPath">The path of the temp file (surrogate) for the original file - i.e. this surrogate file will say what the original file is.</param>
-        private void AttachFileHelper(Attachments pAttachments, FileInfo pOriginalFile, string pTmpPath)
+        private void AttachFileHelper(Outlook.Attachments pAttachments, FileInfo pOriginalFile, string pTmpPath)
         {
             using(var attachment = pAttachments.Add(pTmpPath, OlAttachmentType.olByValue, _missing, _missing).WithComCleanup())
             {

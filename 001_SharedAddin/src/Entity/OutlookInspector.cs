@@ -23,6 +23,29 @@ namespace SharedAddin.Entity
         public event EventHandler Close;
 
         /// <summary>
+        /// Wraps the window and follows its activation and closing. On version 11, the bars left
+        /// behind by an earlier session are removed once, before the first wrapper builds its own.
+        /// </summary>
+        public OutlookInspector(Inspector pInspector)
+        {
+            Window = pInspector;
+            _mailItem = pInspector.CurrentItem as MailItem;
+            _ribbonInvalidator = EntityFactory.RibbonInvalidator();
+
+            if (_mailItem != null)
+                _emailEditor = new EmailEditor(_mailItem, false);
+
+            if (11 == Addin.OutlookMajorVersion && !_removedAllCommandBars)
+            {
+                RemoveAllCommandBars();
+                _removedAllCommandBars = true;
+            }
+
+            Window.Activate += Inspector_Activate;
+            Window.Close += Inspector_Close;
+        }
+
+        /// <summary>
         /// Updates the inspector's command bar
         /// </summary>
         public void UpdateInspector()
@@ -60,6 +83,28 @@ namespace SharedAddin.Entity
             {
                 Logger.Log.Warn("Inspector activate", e);
             }
+        }
+
+        /// <summary>
+        /// Drops the window's command bar and editor, then tells the inspector manager.
+        /// </summary>
+        private void Inspector_Close()
+        {
+            Window.Activate -= Inspector_Activate;
+            Window.Close -= Inspector_Close;
+
+            lock (this)
+            {
+                if (null != _commandBar)
+                    _commandBar.Dispose();
+                _commandBar = null;
+            }
+
+            if (null != _emailEditor)
+                _emailEditor.Dispose();
+
+            if (Close != null)
+                Close(this, EventArgs.Empty);
         }
 
         /// <summary>

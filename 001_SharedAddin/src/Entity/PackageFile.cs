@@ -5,7 +5,6 @@ using System.Drawing.Printing;
 using SharedAddin.Log;
 using SharedAddin.Services;
 using System.Security.Cryptography;
-using SharedAddin.Controls;
 
 namespace SharedAddin.Entity
 {

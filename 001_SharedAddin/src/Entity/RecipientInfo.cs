@@ -56,7 +56,7 @@ namespace SharedAddin.Entity
                 // The Redemption session reuses Outlook's MAPI session instead of logging on
                 // again; both wrappers release their objects when the block ends.
                 using (ComObjectWrapper<RDOSession> rdoWrapper = RedemptionLoader.new_RDOSession().WithComCleanup())
-                using (ComObjectWrapper<NameSpace> sessionWrapper = Addin.Application.Session.WithComCleanup())
+                using (ComObjectWrapper<NameSpace> sessionWrapper = SharedAddin.Addin.Application.Session.WithComCleanup())
                 {
                     rdoWrapper.Resource.MAPIOBJECT = sessionWrapper.Resource.MAPIOBJECT;
                     name = this.GetEmailAddressHelper(pAddressEntry, rdoWrapper.Resource);

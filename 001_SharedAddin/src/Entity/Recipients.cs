@@ -3,6 +3,7 @@ using SharedAddin.Extensions;
 using SharedAddin.Log;
 using System;
 using System.Collections.Generic;
+using Exception = System.Exception;
 
 namespace SharedAddin.Entity
 {

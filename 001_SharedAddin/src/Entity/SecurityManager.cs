@@ -291,7 +291,7 @@ namespace SharedAddin.Entity
             int numberOfAttachments = 0;
             // The Attachments collection is released right after counting so the COM reference is
             // not held while the dialog is open.
-            using (ComObjectWrapper<Attachments> attachments = pEmail.MailItem.Attachments.WithComCleanup())
+            using (ComObjectWrapper<Microsoft.Office.Interop.Outlook.Attachments> attachments = pEmail.MailItem.Attachments.WithComCleanup())
             {
                 numberOfAttachments = attachments.Resource.Count;
             }

@@ -3,6 +3,7 @@ using Microsoft.Office.Interop.Outlook;
 using SharedAddin.Extensions;
 using SharedAddin.Log;
 using Redemption;
+using Exception = System.Exception;
 
 namespace SharedAddin.Entity
 {

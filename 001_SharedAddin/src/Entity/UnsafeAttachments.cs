@@ -111,7 +111,7 @@ namespace SharedAddin.Entity
             // while enumerating the live collection would change it under the loop.
             List<Attachment> attList = this.GetUnsafeAttachmentList();
 
-            foreach (Attachment att in attList.ComLinq())
+            foreach (Attachment att in attList.ComLinq<Attachment>())
             {
                 // get the original display name
                 string displayName = att.DisplayName;

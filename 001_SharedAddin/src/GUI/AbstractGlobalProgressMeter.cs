@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using SharedAddin.Log;
 using SharedAddin.Upload;
-using SharedAddin.WindowsAPI;
+using SharedAddin.GUI.ProgressMeter;
 
 namespace SharedAddin.GUI
 {

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using SharedAddin.GUI.Forms;
 using SharedAddin.Resources.GUI.CustomControls;
 using SharedAddin.Settings;
-using EntryPoint = SharedAddin.Administration.EntryPoint;
 
 namespace SharedAddin.GUI
 {

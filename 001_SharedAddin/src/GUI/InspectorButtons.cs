@@ -8,6 +8,7 @@ using SharedAddin.Extensions;
 using SharedAddin.GUI.Forms;
 using SharedAddin.Log;
 using SharedAddin.Settings;
+using Attachments = Microsoft.Office.Interop.Outlook.Attachments;
 
 namespace SharedAddin.GUI
 {

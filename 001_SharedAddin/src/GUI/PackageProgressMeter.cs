@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using SharedAddin.GUI.ProgressMeter;
 using SharedAddin.Upload;
 
 namespace SharedAddin.GUI

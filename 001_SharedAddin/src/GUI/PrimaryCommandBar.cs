@@ -21,7 +21,7 @@ namespace SharedAddin.GUI
 
         private readonly CommandBarButton _btnIcon;
         private readonly CommandBar _cmdBarPrimary;
-        private readonly CommandBars _cmdBars;
+        private readonly Microsoft.Office.Core.CommandBars _cmdBars;
         private readonly AddinSettings _addinSettings;
         private readonly Forms.AboutBox _frmAboutBox;
         private readonly object _missing = Type.Missing;
@@ -31,6 +31,43 @@ namespace SharedAddin.GUI
         public bool Visible { get; private set; }
 
         #endregion 
+
+        #region Constructor
+        /// <summary>
+        /// Builds the add-in's toolbar in the active explorer: the icon button that opens the about
+        /// box, the status button that takes its place while transmissions fail, and the popup
+        /// menu; then applies the saved position and visibility.
+        /// </summary>
+        public PrimaryCommandBar()
+        {
+            _addinSettings = AddinSettings.Instance;
+            _frmAboutBox = new Forms.AboutBox();
+
+            using (var explorer = Addin.Application.ActiveExplorer().WithComCleanup())
+            {
+                _cmdBars = explorer.Resource.CommandBars;
+            }
+            _cmdBarPrimary = _cmdBars.Add(Resources.GUI.CommandBars.PrimaryCommandBar.CommandBarPrimaryName, MsoBarPosition.msoBarTop, _missing, true);
+
+            using (var controls = _cmdBarPrimary.Controls.WithComCleanup())
+            {
+                _btnIcon = (CommandBarButton)controls.Resource.Add(MsoControlType.msoControlButton, _missing, _missing, _missing, true);
+                ButtonStatus = (CommandBarButton)controls.Resource.Add(MsoControlType.msoControlButton, _missing, _missing, _missing, true);
+            }
+
+            _btnIcon.Caption = Resources.GUI.CommandBars.PrimaryCommandBar.ButtonIconCaption;
+            Util.Icon.SetButtonIcon(_btnIcon, Images.MailExpress.ToBitmap());
+            _btnIcon.Click += _btnIcon_Click;
+            ButtonStatus.Caption = Resources.GUI.CommandBars.PrimaryCommandBar.ButtonStatusCaption;
+            ButtonStatus.Tag = BUTTON_STATUS_TAG;
+            ButtonStatus.Visible = false;
+
+            PrimaryCommandBarPopup = new PrimaryCommandBarPopup(_cmdBarPrimary, _frmAboutBox);
+            LoadPreferences();
+            Visible = _cmdBarPrimary.Visible;
+            _cmdBars.OnUpdate += _cmdBars_OnUpdate;
+        }
+        #endregion
 
         #region Private methods
         /// <summary>

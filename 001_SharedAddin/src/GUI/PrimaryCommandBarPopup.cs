@@ -4,7 +4,6 @@ using SharedAddin.Extensions;
 using SharedAddin.Resources.GUI.CommandBars;
 using SharedAddin.Settings;
 using SharedAddin.GUI.Forms;
-using SharedAddin.Log.Logger;
 
 namespace SharedAddin.GUI
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using SharedAddin.Log;
-using SharedAddin.WindowsAPI;
 
 namespace SharedAddin.GUI
 {

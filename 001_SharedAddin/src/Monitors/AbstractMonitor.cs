@@ -23,6 +23,22 @@ namespace SharedAddin.Monitors
 
         public string StoreID { get; private set; }
 
+        /// <summary>
+        /// Follows items added to pFolder and polls it every pInterval milliseconds; each poll
+        /// starts the next once it returns.
+        /// </summary>
+        protected AbstractMonitor(MAPIFolder pFolder, int pInterval)
+        {
+            _folder = pFolder;
+            StoreID = pFolder.StoreID;
+            _folderItems = pFolder.Items;
+            _folderItems.ItemAdd += _folderItems_ItemAdd;
+
+            _timer = new WaitableTimer { Interval = pInterval, AutoReset = false };
+            _timer.Elapsed += _timer_Elapsed;
+            _timer.Start();
+        }
+
         /*
          * Name: ItemAdd
          * Description: Hook into the items

@@ -57,7 +57,7 @@ namespace SharedAddin.Monitors
 				// Sent Items are only searched while some package folder exists.
 				if (packageList.Count > 0)
 				{
-					itemsWithGuidProperty = _sentItemsFolder.GetItemsWithProperty(Properties.PackageGuidTag);
+					itemsWithGuidProperty = Properties.GetItemsWithProperty(_sentItemsFolder, Properties.PackageGuidTag);
 				}
 
 				if (itemsWithGuidProperty != null)

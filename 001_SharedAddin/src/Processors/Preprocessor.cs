@@ -12,7 +12,6 @@ using SharedAddin.Extensions;
 using SharedAddin.GUI;
 using SharedAddin.GUI.Forms;
 using SharedAddin.Log;
-using SharedAddin.Properties;
 using SharedAddin.Resources.Processors;
 using SharedAddin.Services;
 using SharedAddin.Settings;

@@ -126,9 +126,9 @@ namespace SharedAddin.Processors
           email.Recipients.Add(recipient);
         }
 
-        email.Body.AlterBody(pPackage, oldRecipientsCount, besideExistingImages: true);
+        email.Body.AlterBody(pPackage, oldRecipientsCount, pSentItem: true);
 
-        email.Attachments.AttachLinksFile(pPackage, oldRecipientsCount, besideExistingImages: true);
+        email.Attachments.AttachLinksFile(pPackage, oldRecipientsCount, pSentItem: true);
 
         email.Properties.RemoveProperty(Properties.PackageGuidTag);
 

@@ -182,7 +182,7 @@ namespace SharedAddin.Services
         /// The parameters are passed to the method in order. For UploadFileStatus, the out value is
         /// written back into the parameters array.
         /// </summary>
-        public ServiceResult InvokeMethod(Delegate pDelegate, Object[] parameters)
+        public ServiceResult InvokeMethod(Delegate pDelegate, params Object[] parameters)
         {
             ServiceResult result = new ServiceResult();
 
@@ -647,7 +647,7 @@ namespace SharedAddin.Services
             // flag unchanged.
             if (!_suppressStateChange && pDelegate.Method.Name.Equals(CheckVersionMethodName))
             {
-                if (pResult.Result == SERVICE_RESULT.SUCCESS)
+                if (pResult.IsVersionMismatch())
                 {
                     _addinState.State |= Entity.ADDIN_STATE.VERSION_MISMATCH;
                 }

@@ -11,6 +11,7 @@ using Microsoft.Office.Interop.Outlook;
 using SharedAddin.Settings;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
+using Exception = System.Exception;
 
 namespace SharedAddin.Upload
 {

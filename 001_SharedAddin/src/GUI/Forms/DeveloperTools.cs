@@ -51,9 +51,9 @@ namespace SharedAddin.GUI.Forms
             //Populate Web Service Result Checkboxes
             foreach (resultStatus status in Enum.GetValues(typeof(resultStatus)))
             {
-                // SUCCESS is skipped because the injected results are meant to stand in for
+                // OK is skipped because the injected results are meant to stand in for
                 // non-success responses.
-                if (status == resultStatus.SUCCESS)
+                if (status == resultStatus.OK)
                     continue;
 
                 // The checkbox text must stay the exact enum name, because the hook parses it back

@@ -230,7 +230,7 @@ namespace SharedAddin.GUI.Forms
                 // edited one. When Windows login is chosen and the name differs from the saved
                 // value, the user is asked to save first rather than being shown a misleading
                 // result.
-                if (loginType == LOGIN_TYPE.WINDOWS_INTEGRATED && !servicePrincipalName.Equals(savedServicePrincipalName))
+                if (loginType == LOGIN_TYPE.WINDOWS && !servicePrincipalName.Equals(savedServicePrincipalName))
                 {
                     OutlookMessageBox.ShowModal(this, GeneralConfigurationResource.SPNChangedMessage,
                                                 GeneralConfigurationResource.SPNChangedCaption,

@@ -76,7 +76,7 @@ namespace SharedAddin.GUI.Forms
         /// </summary>
         static SendOptions()
         {
-            _serializationPath = Path.Combine(Entity.Assembly.AssemblyPath, SERIALIZATION_FILE_NAME);
+            _serializationPath = Path.Combine(Assembly.AssemblyPath, SERIALIZATION_FILE_NAME);
             SettingsMap = new SerializableDictionary<string, PackageSettings>();
             // A missing or unreadable file leaves the map empty. Deserialize logs the error and
             // does not rethrow.

@@ -45,7 +45,7 @@ namespace SharedAddin.GUI.UserControls
       this.lblUploadAttempts = new System.Windows.Forms.Label();
       this.btnRecoverEmail = new System.Windows.Forms.Button();
       this.hlWhatIsThis = new System.Windows.Forms.LinkLabel();
-      this.progressBar = new SharedAddin.GUI.UserControls.UnthemedProgressMeter();
+      this.progressBar = new SharedAddin.GUI.UnthemedProgressMeter();
       this.SuspendLayout();
       // 
       // lblToFieldName

@@ -7,6 +7,7 @@ using SharedAddin.Entity;
 using SharedAddin.Extensions;
 using SharedAddin.Log;
 using SharedAddin.Upload;
+using Exception = System.Exception;
 
 namespace SharedAddin.GUI.UserControls
 {
