@@ -68,7 +68,7 @@ namespace SharedAddin.Entity
         public void Dispose()
         {
             if (MailItem != null)
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(MailItem);
+                Extensions.ComCleanupExtensions.ReleaseComObject(MailItem);
         }
 
         public static Email CreateMailItem()

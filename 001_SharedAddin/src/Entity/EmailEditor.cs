@@ -69,7 +69,7 @@ namespace SharedAddin.Entity
                 HandleUnsafeAttachment(pAttachment);
             }
             // The event's COM attachment is released on every path, including after Delete.
-            Marshal.FinalReleaseComObject(pAttachment);
+            if (Marshal.IsComObject(pAttachment)) Marshal.FinalReleaseComObject(pAttachment);
         }
 
         /// <summary>

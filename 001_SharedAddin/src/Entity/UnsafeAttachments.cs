@@ -207,7 +207,7 @@ namespace SharedAddin.Entity
                 else
                 {
                     // release the attachment as it is not needed
-                    Marshal.ReleaseComObject(att);
+                    Extensions.ComCleanupExtensions.ReleaseComObject(att);
                 }
             }
 

@@ -55,10 +55,10 @@ namespace SharedAddin.Monitors
             _timer.Dispose();
 
             if (_folder != null)
-                Marshal.ReleaseComObject(_folder);
+                _folder.ReleaseComObject();
 
             if (_folderItems != null)
-                Marshal.ReleaseComObject(_folderItems);
+                _folderItems.ReleaseComObject();
         }
 
         /*

@@ -71,7 +71,7 @@ namespace SharedAddin.Monitors
 						_modifySentItem.BeginInvoke(mailItem, null /* callback */, null /* state */);
 					}
 
-					Marshal.ReleaseComObject(itemsWithGuidProperty);
+					Extensions.ComCleanupExtensions.ReleaseComObject(itemsWithGuidProperty);
 				}
 			};
 

@@ -92,7 +92,7 @@ namespace SharedAddin.Processors
 			{
 				if (mailItem != null)
 				{
-					Marshal.ReleaseComObject(mailItem);
+					Extensions.ComCleanupExtensions.ReleaseComObject(mailItem);
 				}
 			}
 		}
@@ -282,7 +282,7 @@ namespace SharedAddin.Processors
 				// released here.
 				if (ReferenceEquals(currentMailItem, pMailItem) == false)
 				{
-					Marshal.ReleaseComObject(currentMailItem);
+					Extensions.ComCleanupExtensions.ReleaseComObject(currentMailItem);
 				}
 			}
 		}

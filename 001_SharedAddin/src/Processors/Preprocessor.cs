@@ -436,7 +436,7 @@ namespace SharedAddin.Processors
                     // Runs whether or not processing succeeded. It releases the COM reference held
                     // through the worker's Email, so email.MailItem must not be used on this path
                     // after this line.
-                    Marshal.ReleaseComObject(email.MailItem);
+                    email.MailItem.ReleaseComObject();
                 }
             }
         }

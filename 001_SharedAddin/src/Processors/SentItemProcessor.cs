@@ -35,7 +35,7 @@ namespace SharedAddin.Processors
           }
 
           // Released only after all callbacks using the item have finished.
-          Marshal.ReleaseComObject(pMailItem);
+          Extensions.ComCleanupExtensions.ReleaseComObject(pMailItem);
         }
         catch (Exception e)
         {

@@ -358,7 +358,7 @@ namespace SharedAddin.Upload
                 }
 
                 if (mailItem != null)
-                    Marshal.ReleaseComObject(mailItem);
+                    Extensions.ComCleanupExtensions.ReleaseComObject(mailItem);
 
             }
             catch (Exception e)

@@ -135,7 +135,7 @@ namespace MailExpressOutlook2010Addin.Entity
                 using (var deliveryStore = account.DeliveryStore.WithComCleanup())
                     if (deliveryStore.Resource.StoreID.Equals(pFolder.StoreID))
                         return account;
-                Marshal.ReleaseComObject(account);
+                account.ReleaseComObject();
             }
             return null;
         }

@@ -88,7 +88,7 @@ namespace SharedAddin.GUI.UserControls
           if (_draftsFolder != null)
           {
             // The COM folder reference is released explicitly rather than left to finalisation.
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(_draftsFolder);
+            _draftsFolder.ReleaseComObject();
           }
           Dispose();
         }
@@ -173,7 +173,7 @@ namespace SharedAddin.GUI.UserControls
         using(var movedPackage = email.Move(_draftsFolder).WithComCleanup())
         {
           // The original outbox item is released once Move has returned the new item.
-          System.Runtime.InteropServices.Marshal.ReleaseComObject(package);
+          package.ReleaseComObject();
           email = new Email(movedPackage.Resource);
           // The package tag is removed so the draft is no longer linked to this package.
           email.Properties.RemoveProperty(Properties.PackageGuidTag);
