@@ -12,6 +12,9 @@ using MethodInvoker = System.Windows.Forms.MethodInvoker;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 
+// The host program shows the model's insides (folders, properties, stored files) to its user.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("OutlookHost")]
+
 namespace OfficeStandIn
 {
     public class OutlookApplication : Application
@@ -164,7 +167,7 @@ namespace OfficeStandIn
             var outbox = Store.Folder(OlDefaultFolders.olFolderOutbox);
             foreach (var mail in outbox.Snapshot())
             {
-                if (mail.Submitted && mail.DeferredDeliveryTime <= DateTime.Now)
+                if (mail.Submitted && (mail.DeferredDeliveryTime == Mail.NoDate || mail.DeferredDeliveryTime <= DateTime.Now))
                 {
                     outbox.Remove(mail);
                     mail.Submitted = false;
