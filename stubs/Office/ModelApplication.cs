@@ -154,7 +154,7 @@ namespace OfficeStandIn
             var args = new object[] { pMail, false };
             Raise("ItemSend", ItemSend, args);
             var cancel = (bool)args[1];
-            Tell(string.Format("ItemSend {0}{1}", cancel ? "cancelled " : "", pMail.Subject));
+            Tell(string.Format("ItemSend{0}: {1}", cancel ? " cancelled" : string.Empty, pMail.Subject));
             return !cancel;
         }
 
@@ -172,7 +172,7 @@ namespace OfficeStandIn
                     outbox.Remove(mail);
                     mail.Submitted = false;
                     mail.Sent = true;
-                    Tell(string.Format("delivered {0} to {1}", mail.Subject, mail.AllRecipients()));
+                    Tell(string.Format("delivered to {0}: {1}", mail.AllRecipients(), mail.Subject));
                     if (!mail.DeleteAfterSubmit)
                     {
                         Store.Folder(OlDefaultFolders.olFolderSentMail).Add(mail);
