@@ -7,8 +7,6 @@ namespace SharedAddin
     /// </summary>
     internal static class Assembly
     {
-        private const string PATH_FILE_PREFIX = "file:\\";
-
         /// <summary>
         /// Path where the executing assembly is located
         /// </summary>
@@ -24,9 +22,8 @@ namespace SharedAddin
         /// </summary>
         static Assembly()
         {
-            AssemblyPath = Path.GetDirectoryName(GetExecutingAssembly().GetName().CodeBase);
-            // Removing the prefix leaves a plain folder path, for example "C:\x".
-            AssemblyPath = AssemblyPath.Replace(PATH_FILE_PREFIX, string.Empty);
+            // The code base is a file URI; its local path is a plain folder path on any system.
+            AssemblyPath = Path.GetDirectoryName(new System.Uri(GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
 
         /// <summary>
