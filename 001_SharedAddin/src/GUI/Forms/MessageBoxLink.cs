@@ -35,8 +35,10 @@ namespace SharedAddin.GUI.Forms
 
         private void InitializeComponent(string pMessage, string pCaption, string pLinkText)
         {
-            var lblMessage = new Label { AutoSize = true, Location = new Point(12, 12), MaximumSize = new Size(360, 0), Text = pMessage };
-            int top = lblMessage.PreferredSize.Height + 24;
+            // The message wraps within the box's width, which grows downwards to hold it.
+            var lblMessage = new Label { Location = new Point(12, 12), Text = pMessage };
+            lblMessage.Size = new Size(360, lblMessage.GetPreferredSize(new Size(360, 0)).Height);
+            int top = lblMessage.Bottom + 12;
             var lnkHelp = new LinkLabel { AutoSize = true, Location = new Point(12, top), Text = pLinkText };
             var btnOK = new Button { DialogResult = DialogResult.OK, Location = new Point(297, top + 28), Text = Dialogs.ButtonOK };
             lnkHelp.LinkClicked += lnkHelp_LinkClicked;
