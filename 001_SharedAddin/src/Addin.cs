@@ -54,6 +54,8 @@ namespace SharedAddin
 
         public PrimaryCommandBar PrimaryCommandBar { get; private set; }
 
+        public PackageTransferManager TransferManager { get { return _transferManager; } }
+
         public delegate void ApplicationExitingEventHandler(object sender, EventArgs e);
         public static event ApplicationExitingEventHandler ApplicationExit;
    

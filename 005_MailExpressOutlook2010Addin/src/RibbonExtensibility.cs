@@ -136,6 +136,39 @@ namespace MailExpressOutlook2010Addin
 		
 		#endregion Dialogs Members
 
+        #region Initialization
+
+        /// <summary>
+        /// Runs once the core has started (Office asks for the ribbon before that): takes the
+        /// settings, policies and state the callbacks read, builds the status task pane and the
+        /// explorer's dialogs, hooks what refreshes the ribbon, and has Office ask again.
+        /// </summary>
+        public void Initialize(Addin pAddin, Microsoft.Office.Tools.CustomTaskPaneCollection pCustomTaskPanes)
+        {
+            base.Initialize(Addin.Application);
+            _addinSettings = AddinSettings.Instance;
+            _clientPolicy = ClientPolicy.Instance;
+            _serverPolicy = ServerPolicy.Instance;
+            _addinState = SharedAddin.Entity.AddinState.Instance;
+            _explorer = Addin.Application.ActiveExplorer();
+            _frmDeveloperTools = new DeveloperTools();
+            _frmAboutBox = new AboutBox();
+            _explorerButtons = new ExplorerButtons(_frmDeveloperTools, _frmAboutBox);
+            _statusTaskPane = new StatusTaskPane(pAddin, pCustomTaskPanes, _explorer);
+
+            _statusTaskPane.Pane.VisibleChanged += _statusTaskPane_VisibleChanged;
+            _frmDeveloperTools.VisibleChanged += _frmDeveloperTools_VisibleChanged;
+            _frmDeveloperTools.FormClosing += _frmDeveloperTools_FormClosing;
+            _serverPolicy.PolicyChanged += _serverPolicy_PolicyChanged;
+            pAddin.TransferManager.TransmissionErrorCountUpdated += TransmissionErrorCountUpdated;
+            _explorer.Close += ExplorerRibbon_Close;
+
+            LoadPreferences();
+            InvalidateRibbons();
+        }
+
+        #endregion Initialization
+
         #region Ribbon Invalidation
         
         /// <summary>

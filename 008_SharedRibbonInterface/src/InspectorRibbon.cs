@@ -54,7 +54,7 @@ namespace SharedRibbonInterface
       _serverPolicy = ServerPolicy.Instance;
       _application = pApplication; 
       _explorer = pApplication.ActiveExplorer();
-      _sendSecure = SEND_SECURE.DO_NOT_SEND_SECURE;
+      _sendSecure = SEND_SECURE.NO;
       _inspectorButtons = new InspectorButtons();
       HookupInlineResponseEventHandlers();
       // Invalidates the ribbon whenever server policy changes, so that enabled state and labels
@@ -212,9 +212,9 @@ namespace SharedRibbonInterface
     public void toggleBtnSendSecure_OnClick(IRibbonControl control, Boolean pressed)
     {
       if (pressed)
-        _sendSecure = SEND_SECURE.SEND_SECURE;
+        _sendSecure = SEND_SECURE.YES;
       if (!pressed)
-        _sendSecure = SEND_SECURE.DO_NOT_SEND_SECURE;
+        _sendSecure = SEND_SECURE.NO;
 
       var ins = control.Context as Inspector;
       if (ins != null)
@@ -223,7 +223,7 @@ namespace SharedRibbonInterface
         // Rich Text messages can never be sent secure, so the pressed state is forced off for
         // them.
         if (item != null && item.BodyFormat == OlBodyFormat.olFormatRichText)
-          _sendSecure = SEND_SECURE.DO_NOT_SEND_SECURE;
+          _sendSecure = SEND_SECURE.NO;
       }
       _inspectorButtons.toggleBtnSendSecure_Click(_sendSecure, control.Context);
     }
@@ -242,7 +242,7 @@ namespace SharedRibbonInterface
       // kept.
       if (pressed && _replyLinkIncluded == REPLY_LINK_INCLUDED.NOT_SET)
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.INCLUDE_ALWAYS;
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.ALWAYS;
       }
       if (!pressed)
       {
@@ -262,7 +262,7 @@ namespace SharedRibbonInterface
     {
       if (pressed)
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.INCLUDE_ALWAYS;
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.ALWAYS;
       }
       else
       {
@@ -276,7 +276,7 @@ namespace SharedRibbonInterface
     {
       if (pressed)
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.INCLUDE_WHEN_MANAGED;        
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.WHEN_MANAGED;        
       }
       else
       {
@@ -296,12 +296,12 @@ namespace SharedRibbonInterface
 
     public Boolean chbIncludeReplyLinkAlways_GetPressed(IRibbonControl control)
     {
-      return (_replyLinkIncluded == REPLY_LINK_INCLUDED.INCLUDE_ALWAYS);
+      return (_replyLinkIncluded == REPLY_LINK_INCLUDED.ALWAYS);
     }
 
     public Boolean chbIncludeReplyLinkWhenManaged_GetPressed(IRibbonControl control)
     {
-      return (_replyLinkIncluded == REPLY_LINK_INCLUDED.INCLUDE_WHEN_MANAGED);
+      return (_replyLinkIncluded == REPLY_LINK_INCLUDED.WHEN_MANAGED);
     }
 
     public string InspectorRibbon_GetLabel(IRibbonControl control)

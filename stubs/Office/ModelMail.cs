@@ -39,6 +39,13 @@ namespace OfficeStandIn
 
         public event ItemEvents_10_AttachmentAddEventHandler AttachmentAdd;
 
+        /// <summary>
+        /// Outlook raises it when the user opens an attachment; nothing in the stand-in opens one.
+        /// </summary>
+#pragma warning disable 67
+        public event ItemEvents_10_BeforeAttachmentReadEventHandler BeforeAttachmentRead;
+#pragma warning restore 67
+
         internal PropertyBag NamedProperties { get; private set; }
         internal List<MailAttachment> AttachmentList { get { return _attachments; } }
         internal List<MailRecipient> RecipientList { get { return _recipients; } }

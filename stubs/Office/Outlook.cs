@@ -15,6 +15,7 @@ namespace Microsoft.Office.Interop.Outlook
     public delegate void ExplorerEvents_10_CloseEventHandler();
     public delegate void ItemsEvents_ItemAddEventHandler(object Item);
     public delegate void ItemEvents_10_AttachmentAddEventHandler(Attachment Attachment);
+    public delegate void ItemEvents_10_BeforeAttachmentReadEventHandler(Attachment Attachment, ref bool Cancel);
 
     public interface _Application
     {
@@ -91,6 +92,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface MailItem
     {
         event ItemEvents_10_AttachmentAddEventHandler AttachmentAdd;
+        event ItemEvents_10_BeforeAttachmentReadEventHandler BeforeAttachmentRead;
         object Copy();
         void Delete();
         void Display(object Modal);

@@ -14,6 +14,13 @@ namespace SharedRibbonInterface.Entity
   /// </summary>
   class OutlookInspector : SharedAddin.Entity.OutlookInspector
   {
+    public OutlookInspector(Inspector pInspector)
+      : base(pInspector)
+    {
+      if (_mailItem != null)
+        _mailItem.BeforeAttachmentRead += BeforeAttachmentRead;
+    }
+
     //This should only happen in Classic Mode, on attachments created by protection
     void BeforeAttachmentRead(Attachment pAttachment, ref bool pCancel)
     {
