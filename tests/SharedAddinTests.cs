@@ -112,11 +112,22 @@ namespace Tests
     }
 
     /// <summary>
+    /// One running add-in for every test class that needs it, started before the first of them:
+    /// its settings, state and service clients are one per process.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public sealed class AddinCollection : ICollectionFixture<AddinFixture>
+    {
+        public const string Name = "Running add-in";
+    }
+
+    /// <summary>
     /// The rules the add-in's jobs rest on (001), through its own classes in the running add-in:
     /// the merge of the server's and the user's policy, which messages are managed, the add-in
     /// state, the service timeouts, the saved package and the file-size texts.
     /// </summary>
-    public sealed class SharedAddinTests : IClassFixture<AddinFixture>
+    [Collection(AddinCollection.Name)]
+    public sealed class SharedAddinTests
     {
         private const long MB = 1024 * 1024;
         private readonly AddinFixture _addin;

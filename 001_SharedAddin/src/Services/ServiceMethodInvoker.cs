@@ -291,7 +291,13 @@ namespace SharedAddin.Services
                     // Unwraps one level so that the outer handlers see the service exception
                     // rather than the reflection wrapper. An exception with no inner exception is
                     // rethrown as is.
-                    if (ex.InnerException != null)
+                    if (ex.InnerException is WebException)
+                    {
+                        // Mono's client throws the web exception (a refused sign-in) itself, where
+                        // .NET's wraps it in a CommunicationException; it is wrapped the same way.
+                        throw new CommunicationException(ex.InnerException.Message, ex.InnerException);
+                    }
+                    else if (ex.InnerException != null)
                     {
                         throw ex.InnerException;
                     }
