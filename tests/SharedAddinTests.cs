@@ -21,12 +21,13 @@ namespace Tests
     /// <summary>
     /// The add-in (001) built as Outlook 2003 builds it, in the stand-in Outlook on a UI thread of
     /// its own, with its workspace in a temporary folder and a seven-second communication timeout
-    /// in its registry settings. The policy files beside SharedAddin.dll are removed first.
+    /// in its registry settings. The policy files beside SharedAddin.dll are removed first; they,
+    /// those registry values and the policy digest the add-in stores are removed at the end.
     /// </summary>
     public sealed class AddinFixture : IDisposable
     {
         private static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
-        private static readonly string[] RegistryValues = { "FileStorePath", "CommunicationTimeout", "LoginType" };
+        private static readonly string[] RegistryValues = { "FileStorePath", "CommunicationTimeout", "LoginType", "PolicyDigest" };
         private readonly Thread _uiThread;
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "SharedAddinTests-" + Guid.NewGuid().ToString("N"));
