@@ -83,27 +83,18 @@ namespace Tests
         }
 
         [Fact]
-        public void Connect_LicenceUnavailable_SetsTheLicenceState()
+        public void Connect_LicenceUnavailable_SetsTheLicenceState_WhichOtherAnswersKeep()
         {
-            // The running add-in answers each state change with its own checkVersion and getPolicy,
-            // whose answers clear the licence state again; the state is read as it is raised.
             AddinState.Instance.State &= ~ADDIN_STATE.LICENSE_UNAVAILABLE;
-            ADDIN_STATE raised = ADDIN_STATE.NONE;
-            AddinState.StateChangedEventHandler seen = (pSender, pArgs) => raised |= AddinState.Instance.State;
-            AddinState.Instance.StateChanged += seen;
 
-            try
-            {
-                ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.ConnectDelegate));
+            ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.ConnectDelegate));
+            ServiceResult policy = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.GetPolicyDelegate, new PolicySettings()));
 
-                Assert.True(result.IsLicenseUnavailable());
-                Assert.True(raised.HasFlag(ADDIN_STATE.LICENSE_UNAVAILABLE));
-                Assert.False(AddinState.Instance.State.HasFlag(ADDIN_STATE.DISCONNECTED));
-            }
-            finally
-            {
-                AddinState.Instance.StateChanged -= seen;
-            }
+            Assert.True(result.IsLicenseUnavailable());
+            Assert.True(ServiceResult.WebServiceResultOk(policy), policy.ExceptionMessage);
+            Assert.True(AddinState.Instance.State.HasFlag(ADDIN_STATE.LICENSE_UNAVAILABLE));
+            Assert.True(AddinState.Instance.IsDisabled());
+            Assert.False(AddinState.Instance.State.HasFlag(ADDIN_STATE.DISCONNECTED));
         }
 
         [Fact]

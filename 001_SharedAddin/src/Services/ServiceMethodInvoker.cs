@@ -52,6 +52,7 @@ namespace SharedAddin.Services
         /// applies. It must stay equal to the ServiceMethods method name.
         /// </summary>
         public const String CheckVersionMethodName = "CheckVersion";
+        public const String ConnectMethodName = "Connect";
 
         /// <summary>
         /// These tokens are compared in lower case with the whole Warning header of a 401 response.
@@ -283,7 +284,7 @@ namespace SharedAddin.Services
                     UpdateServerAliveStatus(true);
                     UpdateServicesUnavailableStatus(false);
                     UpdateUnauthorizedState(null);
-                    UpdateLicenseAvailabilityStatus(result);
+                    UpdateLicenseAvailabilityStatus(pDelegate, result);
                     UpdateServiceMismatchStatus(pDelegate, result);
                 }
                 catch (Exception ex)
@@ -627,17 +628,17 @@ namespace SharedAddin.Services
         /// Update the license availability addin state based on the returned service result
         /// </summary>
         /// <param name="pResult">The service result.</param>
-        private void UpdateLicenseAvailabilityStatus(ServiceResult pResult)
+        private void UpdateLicenseAvailabilityStatus(Delegate pDelegate, ServiceResult pResult)
         {
             if (!_suppressStateChange)
             {
-                // Set or cleared on every successful call, so each call reflects the latest
-                // result.
+                // Any call may report the licence unavailable, but only Connect, which hands out
+                // the client-access licence, can report it available again.
                 if (pResult.IsLicenseUnavailable())
                 {
                     _addinState.State |= Entity.ADDIN_STATE.LICENSE_UNAVAILABLE;
                 }
-                else
+                else if (pDelegate.Method.Name.Equals(ConnectMethodName))
                 {
                     _addinState.State &= ~Entity.ADDIN_STATE.LICENSE_UNAVAILABLE;
                 }

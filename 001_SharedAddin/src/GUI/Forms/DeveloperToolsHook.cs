@@ -26,8 +26,8 @@ namespace SharedAddin.GUI.Forms
         #region Controller Calls
 
         /// <summary>
-        /// Each flag is set or cleared from this result alone, so one good response clears an
-        /// earlier mismatch, license or disconnected state.
+        /// The mismatch and disconnected flags are set or cleared from this result alone, so one
+        /// good response clears them; the licence flag is only ever set here.
         /// </summary>
         public void UpdateInternalState(ServiceResult pResult)
         {
@@ -40,13 +40,11 @@ namespace SharedAddin.GUI.Forms
                 _addinState.State &= ~ADDIN_STATE.VERSION_MISMATCH;
             }
 
+            // An injected result can report the licence unavailable but never hands one out:
+            // only the server's own answer to Connect clears the flag.
             if (pResult.IsLicenseUnavailable())
             {
                 _addinState.State |= ADDIN_STATE.LICENSE_UNAVAILABLE;
-            }
-            else
-            {
-                _addinState.State &= ~ADDIN_STATE.LICENSE_UNAVAILABLE;
             }
 
             if (pResult.IsConnectivityIssue())
