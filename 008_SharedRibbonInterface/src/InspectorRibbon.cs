@@ -240,13 +240,13 @@ namespace SharedRibbonInterface
     {
       // Pressing the main toggle picks "always" only when no mode is set; a mode already chosen is
       // kept.
-      if (pressed && _replyLinkIncluded == REPLY_LINK_INCLUDED.NOT_SET)
+      if (pressed && _replyLinkIncluded == REPLY_LINK_INCLUDED.DONT_INCLUDE)
       {
         _replyLinkIncluded = REPLY_LINK_INCLUDED.ALWAYS;
       }
       if (!pressed)
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.NOT_SET;
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.DONT_INCLUDE;
       }
       // The checkbox states derive from _replyLinkIncluded, so they must be refreshed after each
       // change.
@@ -266,7 +266,7 @@ namespace SharedRibbonInterface
       }
       else
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.NOT_SET;
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.DONT_INCLUDE;
       }
       InvalidateReplyLinkControls();
       _inspectorButtons.btnIncludeReplyLink_Click(_replyLinkIncluded, control.Context);
@@ -280,7 +280,7 @@ namespace SharedRibbonInterface
       }
       else
       {
-        _replyLinkIncluded = REPLY_LINK_INCLUDED.NOT_SET;
+        _replyLinkIncluded = REPLY_LINK_INCLUDED.DONT_INCLUDE;
       }
       InvalidateReplyLinkControls();
       _inspectorButtons.btnIncludeReplyLink_Click(_replyLinkIncluded, control.Context);
@@ -291,7 +291,7 @@ namespace SharedRibbonInterface
     /// </summary>
     public Boolean toggleBtnIncludeReplyLink_GetPressed(IRibbonControl control)
     {
-      return (_replyLinkIncluded != REPLY_LINK_INCLUDED.NOT_SET);
+      return (_replyLinkIncluded != REPLY_LINK_INCLUDED.DONT_INCLUDE);
     }
 
     public Boolean chbIncludeReplyLinkAlways_GetPressed(IRibbonControl control)

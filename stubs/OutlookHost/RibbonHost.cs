@@ -68,25 +68,30 @@ namespace OutlookHost
             XmlDocument document;
             if (_ribbonXml.TryGetValue(pRibbonId, out document) && document != null)
             {
-                AddControls(document.DocumentElement, pWindow, true, controls);
+                AddControls(document.DocumentElement, pWindow, true, true, controls);
             }
             return controls;
         }
 
-        private void AddControls(XmlElement pElement, object pWindow, bool pParentVisible, List<WindowControl> pControls)
+        /// <summary>
+        /// A control is hidden or disabled with the control that holds it.
+        /// </summary>
+        private void AddControls(XmlElement pElement, object pWindow, bool pParentVisible, bool pParentEnabled, List<WindowControl> pControls)
         {
             var visible = pParentVisible;
+            var enabled = pParentEnabled;
             var id = pElement.GetAttribute("id");
             if (id.Length > 0)
             {
                 var control = new RibbonControl(id, pElement.GetAttribute("tag"), pWindow);
                 visible &= Flag(pElement, "visible", control);
+                enabled &= Flag(pElement, "enabled", control);
                 var windowControl = new WindowControl
                 {
                     Id = id,
                     Type = pElement.LocalName,
                     Visible = visible,
-                    Enabled = Flag(pElement, "enabled", control),
+                    Enabled = enabled,
                     Label = Text(pElement, "label", control)
                 };
                 var isToggle = pElement.LocalName == "toggleButton" || pElement.LocalName == "checkBox";
@@ -104,7 +109,7 @@ namespace OutlookHost
             }
             foreach (var child in pElement.ChildNodes.OfType<XmlElement>())
             {
-                AddControls(child, pWindow, visible, pControls);
+                AddControls(child, pWindow, visible, enabled, pControls);
             }
         }
 
