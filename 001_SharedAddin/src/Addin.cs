@@ -83,6 +83,30 @@ namespace SharedAddin
             Logger.Log.Info("Addin instantiated");
         }
 
+        /// <summary>
+        /// Hooks the add-in into Outlook once it is built: the toolbar (Outlook 2003 and 2007),
+        /// the send and quit events, the explorer's close, the transmission error count; then
+        /// checks the monitors, purges stale send options and starts the connection timers.
+        /// </summary>
+        public void AddIn_Startup()
+        {
+            Logger.Log.Info("Addin starting up");
+            PrimaryCommandBar = EntityFactory.PrimaryCommandBar();
+            Application.ItemSend += Application_ItemSend;
+            Application.Quit += ShutdownAddin;
+            _explorer.Close += SavePrimaryCommandBarPreferences;
+            _transferManager.TransmissionErrorCountUpdated += TransmissionErrorCountUpdated;
+
+            if (!_monitorManager.ProperlyInitialized())
+            {
+                _monitorManager.HandleImproperInitialization();
+            }
+
+            SendOptions.PurgeStaleSendOptionsRecords();
+            StartTimers();
+            Logger.Log.Info("Addin started");
+        }
+
         public void AddIn_Shutdown(Object pSender, EventArgs pEventArgs)
         {
             try

@@ -52,7 +52,8 @@ list <folder>            the items of a folder
 show <folder> <n>        item n of a folder in full
 open <folder> <n>        open item n of a folder in a window
 close                    close the active compose or read window
-forms                    the open windows of the add-in and their buttons
+forms                    the open windows of the add-in: their texts, fields and buttons
+fill <field> <text>      type text into a field of an open window (or pick a list entry)
 press <button text>      press a button in an open window
 quit                     close Outlook
 help                     this list";
@@ -277,6 +278,9 @@ help                     this list";
                     break;
                 case "forms":
                     ListForms();
+                    break;
+                case "fill":
+                    Fill(pArgument);
                     break;
                 case "press":
                     Press(Unquote(pArgument));
@@ -553,18 +557,47 @@ help                     this list";
 
         #region Forms
 
-        private static List<Button> Buttons(System.Windows.Forms.Control pParent)
+        private static List<T> Children<T>(System.Windows.Forms.Control pParent) where T : System.Windows.Forms.Control
         {
-            var buttons = new List<Button>();
+            var children = new List<T>();
             foreach (System.Windows.Forms.Control child in pParent.Controls)
             {
-                if (child is Button)
+                if (child is T)
                 {
-                    buttons.Add((Button)child);
+                    children.Add((T)child);
                 }
-                buttons.AddRange(Buttons(child));
+                children.AddRange(Children<T>(child));
             }
-            return buttons;
+            return children;
+        }
+
+        private static List<Button> Buttons(System.Windows.Forms.Control pParent)
+        {
+            return Children<Button>(pParent);
+        }
+
+        /// <summary>
+        /// The text boxes, number boxes and lists a user can type into or pick from.
+        /// </summary>
+        private static List<System.Windows.Forms.Control> Fields(System.Windows.Forms.Control pParent)
+        {
+            return Children<System.Windows.Forms.Control>(pParent)
+                .Where(c => (c is TextBox && !(c.Parent is UpDownBase)) || c is NumericUpDown || c is ComboBox).ToList();
+        }
+
+        private static string FieldValue(System.Windows.Forms.Control pField)
+        {
+            var textBox = pField as TextBox;
+            var comboBox = pField as ComboBox;
+            if (textBox != null && (textBox.PasswordChar != '\0' || textBox.UseSystemPasswordChar))
+            {
+                return new string('*', textBox.Text.Length);
+            }
+            if (comboBox != null)
+            {
+                return comboBox.Text + " entries=" + string.Join("|", comboBox.Items.Cast<object>());
+            }
+            return pField is NumericUpDown ? ((NumericUpDown)pField).Value.ToString() : pField.Text;
         }
 
         private void ListForms()
@@ -574,10 +607,53 @@ help                     this list";
             {
                 index++;
                 Out(string.Format("form {0} visible={1} modal={2} caption={3}", index, form.Visible, form.Modal, form.Text));
+                foreach (var label in Children<Label>(form).Where(l => l.Visible && l.Text.Length > 0))
+                {
+                    Out(string.Format("text form={0} {1}", index, label.Text.Replace('\n', ' ')));
+                }
+                foreach (var field in Fields(form).Where(f => f.Visible))
+                {
+                    Out(string.Format("field form={0} enabled={1} name={2} value={3}", index, field.Enabled, field.Name, FieldValue(field)));
+                }
                 foreach (var button in Buttons(form))
                 {
                     Out(string.Format("button form={0} visible={1} enabled={2} label={3}", index, button.Visible, button.Enabled, button.Text.Replace("&", string.Empty)));
                 }
+            }
+        }
+
+        /// <summary>
+        /// "&lt;field name&gt; &lt;text&gt;": types the text into the visible, enabled field of that
+        /// name on the most recently opened window that has one; a list takes the entry of that text.
+        /// </summary>
+        private void Fill(string pArgument)
+        {
+            var space = pArgument.IndexOf(' ');
+            var name = space < 0 ? pArgument : pArgument.Substring(0, space);
+            var text = space < 0 ? string.Empty : Unquote(pArgument.Substring(space + 1));
+            var field = System.Windows.Forms.Application.OpenForms.Cast<Form>().Reverse().SelectMany(f => Fields(f))
+                .FirstOrDefault(f => f.Visible && f.Enabled && f.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (field == null)
+            {
+                throw new InvalidOperationException("no field " + name + " in an open window (type forms)");
+            }
+            var comboBox = field as ComboBox;
+            if (comboBox != null)
+            {
+                var entry = comboBox.Items.Cast<object>().FirstOrDefault(i => i.ToString().Equals(text, StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
+                {
+                    throw new InvalidOperationException("no entry " + text + " in " + field.Name);
+                }
+                comboBox.SelectedItem = entry;
+            }
+            else if (field is NumericUpDown)
+            {
+                ((NumericUpDown)field).Value = decimal.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else
+            {
+                field.Text = text;
             }
         }
 

@@ -28,6 +28,35 @@ namespace MailExpressOutlook2003Addin.GUI
 
         #endregion
 
+        #region Constructor
+
+        /// <summary>
+        /// Builds the status window around the add-in's package viewer, hidden until the status
+        /// button of the toolbar or of its popup shows it.
+        /// </summary>
+        public StatusForm(PrimaryCommandBar pPrimaryCommandBar)
+        {
+            _primaryCommandBar = pPrimaryCommandBar;
+            _primaryCommandBarPopup = pPrimaryCommandBar.PrimaryCommandBarPopup;
+
+            _statusForm = new Form
+                          {
+                              Name = STATUS_FORM_NAME,
+                              Text = Resources.GUI.StatusForm.StatusFormCaption,
+                              Width = STATUS_FORM_WIDTH,
+                              Height = STATUS_FORM_HEIGHT
+                          };
+            SharedAddin.Addin.PackageViewer.Dock = DockStyle.Fill;
+            _statusForm.Controls.Add(SharedAddin.Addin.PackageViewer);
+            _statusForm.VisibleChanged += _statusForm_VisibleChanged;
+            _statusForm.FormClosing += _statusForm_FormClosing;
+
+            _primaryCommandBar.ButtonStatus.Click += _btnStatus_Click;
+            _primaryCommandBarPopup.BtnDisplayStatus.Click += _btnDisplayStatus_Click;
+        }
+
+        #endregion
+
         /// <summary>
         /// This method fires when the status window visibility has changed
         /// </summary>
