@@ -21,12 +21,13 @@ namespace Tests
     /// <summary>
     /// The add-in (001) built as Outlook 2003 builds it, in the stand-in Outlook on a UI thread of
     /// its own, with its workspace in a temporary folder and a seven-second communication timeout
-    /// in its registry settings. The policy files beside SharedAddin.dll are removed first.
+    /// in its registry settings. The policy files beside SharedAddin.dll are removed first; they,
+    /// those registry values and the policy digest the add-in stores are removed at the end.
     /// </summary>
     public sealed class AddinFixture : IDisposable
     {
         private static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
-        private static readonly string[] RegistryValues = { "FileStorePath", "CommunicationTimeout", "LoginType" };
+        private static readonly string[] RegistryValues = { "FileStorePath", "CommunicationTimeout", "LoginType", "PolicyDigest" };
         private readonly Thread _uiThread;
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "SharedAddinTests-" + Guid.NewGuid().ToString("N"));
@@ -112,11 +113,22 @@ namespace Tests
     }
 
     /// <summary>
+    /// One running add-in for every test class that needs it, started before the first of them:
+    /// its settings, state and service clients are one per process.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public sealed class AddinCollection : ICollectionFixture<AddinFixture>
+    {
+        public const string Name = "Running add-in";
+    }
+
+    /// <summary>
     /// The rules the add-in's jobs rest on (001), through its own classes in the running add-in:
     /// the merge of the server's and the user's policy, which messages are managed, the add-in
     /// state, the service timeouts, the saved package and the file-size texts.
     /// </summary>
-    public sealed class SharedAddinTests : IClassFixture<AddinFixture>
+    [Collection(AddinCollection.Name)]
+    public sealed class SharedAddinTests
     {
         private const long MB = 1024 * 1024;
         private readonly AddinFixture _addin;
