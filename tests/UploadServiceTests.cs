@@ -85,8 +85,8 @@ namespace Tests
         [Fact]
         public void Connect_LicenceUnavailable_SetsTheLicenceState()
         {
-            // The running add-in answers each state change with its own checkVersion and getPolicy,
-            // whose answers clear the licence state again; the state is read as it is raised.
+            // The running add-in answers a reconnection with its own checkVersion, whose answer
+            // clears the licence state again; the state is read as it is raised.
             AddinState.Instance.State &= ~ADDIN_STATE.LICENSE_UNAVAILABLE;
             ADDIN_STATE raised = ADDIN_STATE.NONE;
             AddinState.StateChangedEventHandler seen = (pSender, pArgs) => raised |= AddinState.Instance.State;
@@ -107,23 +107,15 @@ namespace Tests
         }
 
         [Fact]
-        public void GetPolicy_FillsThePolicySettings()
+        public void GetPolicy_WithoutALicence_IsRefused_AndLeavesThePolicySettings()
         {
             var policy = new PolicySettings();
+            var defaults = new PolicySettings();
 
             ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.GetPolicyDelegate, policy));
 
-            Assert.True(ServiceResult.WebServiceResultOk(result), result.ExceptionMessage);
-            Assert.Equal(2147483648m, policy.MaxPackageSize);
-            Assert.Equal(new[] { "exe", "vbs", "bat" }, policy.ExcludedFileTypes);
-            Assert.Equal(5, policy.TotalFileSize);
-            Assert.Equal(FILE_SIZE_UNIT.MB, policy.TotalFileSizeUnit);
-            Assert.Equal(LINK_EXPIRATION_UNIT.WEEKS, policy.LinkExpirationUnit);
-            Assert.Equal(SERVER_UNAVAILABLE.QUEUE, policy.ServerUnavailableBehavior);
-            Assert.False(policy.IgnoreDigestValidation);
-            Assert.True(policy.ReplyLinkEnabled);
-            Assert.False(policy.ReplyLinkEnforced);
-            Assert.Equal("en-US", policy.SampleInvitations.Single().Culture);
+            Assert.True(result.IsLicenseUnavailable());
+            Assert.True(defaults.Equals(policy));
         }
 
         [Fact]
@@ -354,7 +346,7 @@ namespace Tests
         /// The stand-in (stubs/UploadServer) as a process on a free port with its own folder; its
         /// certificate is the one setup-certificate.sh made, installed here for that port.
         /// </summary>
-        private sealed class UploadServer : IDisposable
+        internal sealed class UploadServer : IDisposable
         {
             private static readonly string CertificateFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
