@@ -219,6 +219,7 @@ namespace Tests
                     outlook.Command("subject Quarterly report");
                     outlook.Command("attach " + attachment);
                     outlook.Command("send");
+                    ExpectLog(log, " Not processing email since the addin is disabled and the email is not an account invitation");
                     outlook.Poll("list Sent Items", l => l.StartsWith("item 1 attachments=1 "));
                     Assert.Contains("attachment 1 size=17 blocked=False name=report.txt", outlook.Command("show Sent Items 1"));
                     Assert.Empty(Directory.GetFileSystemEntries(server.Folder));
