@@ -83,39 +83,38 @@ namespace Tests
         }
 
         [Fact]
-        public void Connect_LicenceUnavailable_SetsTheLicenceState()
+        public void Connect_LicenceUnavailable_SetsTheLicenceState_WhichOtherAnswersKeep()
         {
-            // The running add-in answers a reconnection with its own checkVersion, whose answer
-            // clears the licence state again; the state is read as it is raised.
             AddinState.Instance.State &= ~ADDIN_STATE.LICENSE_UNAVAILABLE;
-            ADDIN_STATE raised = ADDIN_STATE.NONE;
-            AddinState.StateChangedEventHandler seen = (pSender, pArgs) => raised |= AddinState.Instance.State;
-            AddinState.Instance.StateChanged += seen;
 
-            try
-            {
-                ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.ConnectDelegate));
+            ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.ConnectDelegate));
+            ServiceResult policy = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.GetPolicyDelegate, new PolicySettings()));
 
-                Assert.True(result.IsLicenseUnavailable());
-                Assert.True(raised.HasFlag(ADDIN_STATE.LICENSE_UNAVAILABLE));
-                Assert.False(AddinState.Instance.State.HasFlag(ADDIN_STATE.DISCONNECTED));
-            }
-            finally
-            {
-                AddinState.Instance.StateChanged -= seen;
-            }
+            Assert.True(result.IsLicenseUnavailable());
+            Assert.True(ServiceResult.WebServiceResultOk(policy), policy.ExceptionMessage);
+            Assert.True(AddinState.Instance.State.HasFlag(ADDIN_STATE.LICENSE_UNAVAILABLE));
+            Assert.True(AddinState.Instance.IsDisabled());
+            Assert.False(AddinState.Instance.State.HasFlag(ADDIN_STATE.DISCONNECTED));
         }
 
         [Fact]
-        public void GetPolicy_WithoutALicence_IsRefused_AndLeavesThePolicySettings()
+        public void GetPolicy_FillsThePolicySettings()
         {
             var policy = new PolicySettings();
-            var defaults = new PolicySettings();
 
             ServiceResult result = Invoke(pInvoker => pInvoker.InvokeMethod(pInvoker.GetPolicyDelegate, policy));
 
-            Assert.True(result.IsLicenseUnavailable());
-            Assert.True(defaults.Equals(policy));
+            Assert.True(ServiceResult.WebServiceResultOk(result), result.ExceptionMessage);
+            Assert.Equal(2147483648m, policy.MaxPackageSize);
+            Assert.Equal(new[] { "exe", "vbs", "bat" }, policy.ExcludedFileTypes);
+            Assert.Equal(5, policy.TotalFileSize);
+            Assert.Equal(FILE_SIZE_UNIT.MB, policy.TotalFileSizeUnit);
+            Assert.Equal(LINK_EXPIRATION_UNIT.WEEKS, policy.LinkExpirationUnit);
+            Assert.Equal(SERVER_UNAVAILABLE.QUEUE, policy.ServerUnavailableBehavior);
+            Assert.False(policy.IgnoreDigestValidation);
+            Assert.True(policy.ReplyLinkEnabled);
+            Assert.False(policy.ReplyLinkEnforced);
+            Assert.Equal("en-US", policy.SampleInvitations.Single().Culture);
         }
 
         [Fact]

@@ -1,8 +1,7 @@
 // Stand-in for the upload server (see Program.cs), its operations. They work on a folder of its own:
 // one subfolder per package holding its files as their segments arrive. Packages and files are
 // known while the stand-in runs. connect hands out client-access licences on the real server; this
-// stand-in has none, so connect always answers LicenseUnavailable, getPolicy (given to licensed
-// clients only) likewise, and disconnect frees nothing.
+// stand-in has none, so connect always answers LicenseUnavailable and disconnect frees nothing.
 namespace UploadServer
 {
     using System;
@@ -54,18 +53,9 @@ namespace UploadServer
         }
 
         /// <summary>
-        /// Refused like connect: the add-in clears its licence state on any answer without it, so a
-        /// policy handed out here would let it work without a licence.
-        /// </summary>
-        public PolicyResponse GetPolicy()
-        {
-            return new PolicyResponse { result = resultStatus.LicenseUnavailable };
-        }
-
-        /// <summary>
         /// The policy file that ships with the stand-in: the fields of a PolicyResponse as XML.
         /// </summary>
-        private PolicyResponse Policy()
+        public PolicyResponse GetPolicy()
         {
             try
             {
@@ -94,7 +84,7 @@ namespace UploadServer
                 return new createPackageResponse { result = resultStatus.InvalidRequest };
             }
 
-            PolicyResponse policy = Policy();
+            PolicyResponse policy = GetPolicy();
 
             if ((pRequest.accountInvitation && !policy.accountInviteEnabled)
                 || (pRequest.replyInvitation && policy.replyInviteEnabled == replyInviteBehavior.NeverInclude))
