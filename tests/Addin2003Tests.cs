@@ -212,7 +212,7 @@ namespace Tests
                 {
                     ExpectLog(log, " was pinged and received response No licence available");
                     outlook.Command("click Show Status");
-                    outlook.Poll("forms", l => l == "text form=1 The add-in is disabled because no policy could be loaded from the server.");
+                    outlook.Poll("forms", l => l == "text form=1 No client licence is available from the server.");
 
                     outlook.Command("new");
                     outlook.Command("to bob@example.org");
