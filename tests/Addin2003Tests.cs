@@ -77,8 +77,16 @@ namespace Tests
                     }
                     _lines.CompleteAdding();
                 }) { IsBackground = true }.Start();
-                Expect(l => l == "addin loaded MailExpressOutlook2003Addin.ThisAddIn");
-                Expect(l => l.StartsWith("ready outlook 11."));
+                try
+                {
+                    Expect(l => l == "addin loaded MailExpressOutlook2003Addin.ThisAddIn");
+                    Expect(l => l.StartsWith("ready outlook 11."));
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
             }
 
             public void Dispose()
@@ -157,7 +165,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits up to a minute for the add-in's log to hold a line that ends so.
+        /// Waits up to a minute for the add-in's log, since the add-in's last start, to hold a line
+        /// that ends so.
         /// </summary>
         private static void ExpectLog(string pFolder, string pEnd)
         {
@@ -169,6 +178,7 @@ namespace Tests
                 using (var reader = new StreamReader(new FileStream(Path.Combine(pFolder, "MailExpressOutlookAddin.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     lines = reader.ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+                    lines = lines.Skip(Array.FindLastIndex(lines, l => l.Contains(" - Addin starting (version "))).ToArray();
                 }
             }
             Assert.Contains(lines, l => l.EndsWith(pEnd));
