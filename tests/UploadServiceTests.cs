@@ -345,7 +345,7 @@ namespace Tests
         /// The stand-in (stubs/UploadServer) as a process on a free port with its own folder; its
         /// certificate is the one setup-certificate.sh made, installed here for that port.
         /// </summary>
-        private sealed class UploadServer : IDisposable
+        internal sealed class UploadServer : IDisposable
         {
             private static readonly string CertificateFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
