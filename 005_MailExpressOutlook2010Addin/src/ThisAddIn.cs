@@ -47,7 +47,7 @@ namespace MailExpressOutlook2010Addin
                 if (Application.Explorers.Count > 0 && Addin.OutlookVersionSupported(SUPPORTED_OUTLOOK_MAJOR_VERSION, SUPPORTED_OUTLOOK_DISPLAY_VERSION, Application))
                 {
                     _addin = new Addin(Application);
-                    //PENDING-MERGE _addin.AddIn_Startup();
+                    _addin.AddIn_Startup();
                     // The ribbon's callbacks read the core's settings, state and task pane, so
                     // it is initialised after the core's start-up.
                     Ribbon.Initialize(_addin, CustomTaskPanes);
