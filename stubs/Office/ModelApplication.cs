@@ -72,6 +72,15 @@ namespace OfficeStandIn
         public Inspectors Inspectors { get { return _inspectors; } }
         public LanguageSettings LanguageSettings { get { return _languages; } }
 
+        /// <summary>
+        /// Office's user interface (and help) language, an LCID; 1033 (English, US) unless set.
+        /// </summary>
+        public int LanguageID
+        {
+            get { return _languages.UI; }
+            set { _languages.UI = value; }
+        }
+
         public Explorer ActiveExplorer()
         {
             return _explorers.Count > 0 ? Explorer : null;
@@ -692,9 +701,11 @@ namespace OfficeStandIn
 
     internal class Languages : LanguageSettings
     {
+        internal int UI = 1033;
+
         public int get_LanguageID(MsoAppLanguageID pId)
         {
-            return 1033;
+            return UI;
         }
     }
 }

@@ -40,11 +40,9 @@ namespace OfficeStandIn
         public event ItemEvents_10_AttachmentAddEventHandler AttachmentAdd;
 
         /// <summary>
-        /// Outlook raises it when the user opens an attachment; nothing in the stand-in opens one.
+        /// Outlook raises it when the user opens an attachment, before it reads it.
         /// </summary>
-#pragma warning disable 67
         public event ItemEvents_10_BeforeAttachmentReadEventHandler BeforeAttachmentRead;
-#pragma warning restore 67
 
         internal PropertyBag NamedProperties { get; private set; }
         internal List<MailAttachment> AttachmentList { get { return _attachments; } }
@@ -251,6 +249,16 @@ namespace OfficeStandIn
         internal void RaiseAttachmentAdd(MailAttachment pAttachment)
         {
             _application.Raise("AttachmentAdd", AttachmentAdd, pAttachment);
+        }
+
+        /// <summary>
+        /// The user opens an attachment: false when a BeforeAttachmentRead handler cancels the read.
+        /// </summary>
+        internal bool ReadAttachment(MailAttachment pAttachment)
+        {
+            var args = new object[] { pAttachment, false };
+            _application.Raise("BeforeAttachmentRead", BeforeAttachmentRead, args);
+            return !(bool)args[1];
         }
 
         internal string AllRecipients()
@@ -513,8 +521,22 @@ namespace OfficeStandIn
             _mail = pMail;
         }
 
-        public int Count { get { return _mail.AttachmentList.Count; } }
-        public Attachment this[object pIndex] { get { return _mail.AttachmentList[Convert.ToInt32(pIndex) - 1]; } }
+        public int Count { get { return Listed().Count; } }
+        public Attachment this[object pIndex] { get { return Listed()[Convert.ToInt32(pIndex) - 1]; } }
+
+        /// <summary>
+        /// Outlook 2003 blocks the attachments it deems unsafe (level 1) of an item in Deleted Items:
+        /// they are no longer in its collection.
+        /// </summary>
+        private List<MailAttachment> Listed()
+        {
+            var application = (OutlookApplication)_mail.Application;
+            if (application.MajorVersion == 11 && _mail.Folder == application.Store.Folder(OlDefaultFolders.olFolderDeletedItems))
+            {
+                return _mail.AttachmentList.FindAll(a => a.BlockLevel != OlAttachmentBlockLevel.olAttachmentBlockLevelOpen);
+            }
+            return new List<MailAttachment>(_mail.AttachmentList);
+        }
 
         public Attachment Add(object pSource, object pType, object pPosition, object pDisplayName)
         {
@@ -533,7 +555,7 @@ namespace OfficeStandIn
 
         public IEnumerator GetEnumerator()
         {
-            return new List<MailAttachment>(_mail.AttachmentList).GetEnumerator();
+            return Listed().GetEnumerator();
         }
     }
 

@@ -21,6 +21,11 @@ namespace OfficeStandIn
             RibbonId = pRibbonId;
         }
 
+        /// <summary>
+        /// A control id, or "*", was invalidated: Office asks its callbacks again.
+        /// </summary>
+        public event Action<string> Invalidated;
+
         public string RibbonId { get; private set; }
         public int InvalidationCount { get; private set; }
 
@@ -56,6 +61,10 @@ namespace OfficeStandIn
                 {
                     _invalidated.Add(pControlID);
                 }
+            }
+            if (Invalidated != null)
+            {
+                Invalidated(pControlID);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace OutlookHost
 
     internal class Program
     {
-        private const string USAGE = "usage: OutlookHost <version: 11, or 14 and up> [add-in assembly] [--account pop3|exchange] [--user <name>] [--smtp <address>]";
+        private const string USAGE = "usage: OutlookHost <version: 11, or 14 and up> [add-in assembly] [--account pop3|exchange] [--user <name>] [--smtp <address>] [--language <LCID>]";
 
         private const string HELP = @"new                      open a new mail in a compose window
 to <addresses>           add To recipients (separated by ; or ,)
@@ -43,6 +43,8 @@ bcc <addresses>          add Bcc recipients
 subject <text>           set the subject
 body <text>              set the plain-text body (\n starts a new line)
 attach <file>            attach a file
+attachfile               press Outlook's own Attach File (where an add-in's ribbon repurposes it)
+attachment <n>           open attachment n of the mail in the active window
 send                     send the mail of the active window
 buttons                  the add-in's controls in the active window
 click <id or label>      click a control
@@ -52,8 +54,10 @@ list <folder>            the items of a folder
 show <folder> <n>        item n of a folder in full
 open <folder> <n>        open item n of a folder in a window
 close                    close the active compose or read window
+toolbar <name>           show or hide a toolbar of the active window (View > Toolbars)
 forms                    the open windows of the add-in: their texts, fields and buttons
-fill <field> <text>      type text into a field of an open window (or pick a list entry)
+fill <field> <text>      type text into a field of an open window (or pick a list entry); a
+                         field without a name goes by its type and number, e.g. ComboBox#2
 press <button text>      press a button in an open window
 quit                     close Outlook
 help                     this list";
@@ -80,6 +84,7 @@ help                     this list";
             var accountType = OlAccountType.olPop3;
             var user = Environment.UserName;
             var smtp = "user@example.com";
+            var language = 1033;
             for (var i = 1; i < pArgs.Length; i++)
             {
                 switch (pArgs[i])
@@ -93,12 +98,15 @@ help                     this list";
                     case "--smtp":
                         smtp = pArgs[++i];
                         break;
+                    case "--language":
+                        language = int.Parse(pArgs[++i]);
+                        break;
                     default:
                         addInPath = pArgs[i];
                         break;
                 }
             }
-            new Program().Run(version, addInPath, accountType, user, smtp);
+            new Program().Run(version, addInPath, accountType, user, smtp, language);
             Environment.Exit(0);
             return 0;
         }
@@ -111,13 +119,13 @@ help                     this list";
             }
         }
 
-        private void Run(int pVersion, string pAddInPath, OlAccountType pAccountType, string pUser, string pSmtp)
+        private void Run(int pVersion, string pAddInPath, OlAccountType pAccountType, string pUser, string pSmtp, int pLanguage)
         {
             _dataFolder = Path.Combine(Path.GetTempPath(), "OutlookHost-" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(_dataFolder);
             _commandTarget = new Control();
             _commandTarget.CreateControl();
-            _application = new OutlookApplication(pVersion, pAccountType, pUser, pSmtp, _dataFolder);
+            _application = new OutlookApplication(pVersion, pAccountType, pUser, pSmtp, _dataFolder) { LanguageID = pLanguage };
             _application.Note += line => Out("event " + line);
             _application.Inspectors.NewInspector += Inspectors_NewInspector;
             var transport = new Timer { Interval = 500 };
@@ -239,6 +247,17 @@ help                     this list";
                 case "attach":
                     CurrentMail().Attachments.Add(Path.GetFullPath(Unquote(pArgument)), OlAttachmentType.olByValue, Type.Missing, Type.Missing);
                     break;
+                case "attachfile":
+                    var composeWindow = (InspectorWindow)_application.ActiveInspector();
+                    if (composeWindow == null || _ribbon == null || !_ribbon.RunCommand(composeWindow.RibbonId, "AttachFile", composeWindow))
+                    {
+                        throw new InvalidOperationException("no add-in repurposes Attach File in the active window (attach <file> attaches a file)");
+                    }
+                    break;
+                case "attachment":
+                    var attachment = CurrentMail().AttachmentList[int.Parse(pArgument) - 1];
+                    Out(CurrentMail().ReadAttachment(attachment) ? "read " + attachment.DisplayName : "read cancelled " + attachment.DisplayName);
+                    break;
                 case "send":
                     CurrentMail().Send();
                     break;
@@ -275,6 +294,13 @@ help                     this list";
                         throw new InvalidOperationException("no compose or read window is open");
                     }
                     inspector.CloseWindow();
+                    break;
+                case "toolbar":
+                    var toolbarWindow = _application.ActiveWindow();
+                    var commandBars = (CommandBarList)(toolbarWindow is InspectorWindow ? ((InspectorWindow)toolbarWindow).CommandBars : ((ExplorerWindow)toolbarWindow).CommandBars);
+                    var toolbar = (Bar)commandBars[Unquote(pArgument)];
+                    toolbar.Visible = !toolbar.Visible;
+                    Out(string.Format("toolbar visible={0} name={1}", toolbar.Visible, toolbar.Name));
                     break;
                 case "forms":
                     ListForms();
@@ -585,6 +611,20 @@ help                     this list";
                 .Where(c => (c is TextBox && !(c.Parent is UpDownBase)) || c is NumericUpDown || c is ComboBox).ToList();
         }
 
+        /// <summary>
+        /// A field's name; a field without one (as in Mono's file chooser) goes by its type and its
+        /// number among its window's unnamed fields of that type.
+        /// </summary>
+        private static string FieldName(System.Windows.Forms.Control pField)
+        {
+            if (!string.IsNullOrEmpty(pField.Name))
+            {
+                return pField.Name;
+            }
+            var unnamed = Fields(pField.FindForm()).Where(f => string.IsNullOrEmpty(f.Name) && f.GetType() == pField.GetType()).ToList();
+            return pField.GetType().Name + "#" + (unnamed.IndexOf(pField) + 1);
+        }
+
         private static string FieldValue(System.Windows.Forms.Control pField)
         {
             var textBox = pField as TextBox;
@@ -613,7 +653,7 @@ help                     this list";
                 }
                 foreach (var field in Fields(form).Where(f => f.Visible))
                 {
-                    Out(string.Format("field form={0} enabled={1} name={2} value={3}", index, field.Enabled, field.Name, FieldValue(field)));
+                    Out(string.Format("field form={0} enabled={1} name={2} value={3}", index, field.Enabled, FieldName(field), FieldValue(field)));
                 }
                 foreach (var button in Buttons(form))
                 {
@@ -632,7 +672,7 @@ help                     this list";
             var name = space < 0 ? pArgument : pArgument.Substring(0, space);
             var text = space < 0 ? string.Empty : Unquote(pArgument.Substring(space + 1));
             var field = System.Windows.Forms.Application.OpenForms.Cast<Form>().Reverse().SelectMany(f => Fields(f))
-                .FirstOrDefault(f => f.Visible && f.Enabled && f.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(f => f.Visible && f.Enabled && FieldName(f).Equals(name, StringComparison.OrdinalIgnoreCase));
             if (field == null)
             {
                 throw new InvalidOperationException("no field " + name + " in an open window (type forms)");
@@ -641,11 +681,19 @@ help                     this list";
             if (comboBox != null)
             {
                 var entry = comboBox.Items.Cast<object>().FirstOrDefault(i => i.ToString().Equals(text, StringComparison.OrdinalIgnoreCase));
-                if (entry == null)
+                if (entry != null)
                 {
-                    throw new InvalidOperationException("no entry " + text + " in " + field.Name);
+                    comboBox.SelectedItem = entry;
                 }
-                comboBox.SelectedItem = entry;
+                else if (comboBox.DropDownStyle != ComboBoxStyle.DropDownList)
+                {
+                    // A box that takes typing (a file chooser's file name) takes any text.
+                    comboBox.Text = text;
+                }
+                else
+                {
+                    throw new InvalidOperationException("no entry " + text + " in " + FieldName(field));
+                }
             }
             else if (field is NumericUpDown)
             {

@@ -1,7 +1,10 @@
 // Stand-in for Office's ribbon: reads an add-in's ribbon XML (GetCustomUI) for each window type,
 // calls its onLoad with an IRibbonUI, and calls the callbacks the XML names (getLabel, getVisible,
 // getEnabled, getPressed, onAction) by name, with an IRibbonControl of the control's id and the
-// window as its context.
+// window as its context. As in Office, a toggle keeps its pressed state in each window: getPressed
+// is asked when the toggle first shows and again once the add-in invalidates it, and a click flips
+// the state and hands the new one to onAction. A built-in command the XML repurposes runs the
+// add-in's callback instead.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +21,7 @@ namespace OutlookHost
         private readonly Action<string> _note;
         private readonly Dictionary<string, XmlDocument> _ribbonXml = new Dictionary<string, XmlDocument>();
         private readonly Dictionary<string, RibbonUI> _ribbonUIs = new Dictionary<string, RibbonUI>();
+        private readonly Dictionary<Tuple<string, object, string>, bool> _pressed = new Dictionary<Tuple<string, object, string>, bool>();
 
         internal RibbonHost(IRibbonExtensibility pExtensibility, Action<string> pNote)
         {
@@ -44,6 +48,7 @@ namespace OutlookHost
             document.LoadXml(xml);
             _ribbonXml[pRibbonId] = document;
             var ribbonUI = new RibbonUI(pRibbonId);
+            ribbonUI.Invalidated += pId => Forget(pRibbonId, pId);
             _ribbonUIs[pRibbonId] = ribbonUI;
             var onLoad = document.DocumentElement.GetAttribute("onLoad");
             if (onLoad.Length > 0)
@@ -68,15 +73,48 @@ namespace OutlookHost
             XmlDocument document;
             if (_ribbonXml.TryGetValue(pRibbonId, out document) && document != null)
             {
-                AddControls(document.DocumentElement, pWindow, true, true, controls);
+                AddControls(pRibbonId, document.DocumentElement, pWindow, true, true, controls);
             }
             return controls;
         }
 
         /// <summary>
+        /// Presses the built-in command pIdMso in pWindow, where the ribbon of pRibbonId repurposes
+        /// it: its callback gets the command with cancelDefault true (the callback replaces the
+        /// command). False when no add-in repurposes it.
+        /// </summary>
+        internal bool RunCommand(string pRibbonId, string pIdMso, object pWindow)
+        {
+            XmlDocument document;
+            if (!_ribbonXml.TryGetValue(pRibbonId, out document) || document == null)
+            {
+                return false;
+            }
+            var command = document.GetElementsByTagName("command").OfType<XmlElement>()
+                .FirstOrDefault(c => c.GetAttribute("idMso") == pIdMso && c.GetAttribute("onAction").Length > 0);
+            if (command == null)
+            {
+                return false;
+            }
+            Invoke(command.GetAttribute("onAction"), new RibbonControl(pIdMso, string.Empty, pWindow), true);
+            return true;
+        }
+
+        private void Forget(string pRibbonId, string pControlId)
+        {
+            lock (_pressed)
+            {
+                foreach (var key in _pressed.Keys.Where(k => k.Item1 == pRibbonId && (pControlId == "*" || k.Item3 == pControlId)).ToList())
+                {
+                    _pressed.Remove(key);
+                }
+            }
+        }
+
+        /// <summary>
         /// A control is hidden or disabled with the control that holds it.
         /// </summary>
-        private void AddControls(XmlElement pElement, object pWindow, bool pParentVisible, bool pParentEnabled, List<WindowControl> pControls)
+        private void AddControls(string pRibbonId, XmlElement pElement, object pWindow, bool pParentVisible, bool pParentEnabled, List<WindowControl> pControls)
         {
             var visible = pParentVisible;
             var enabled = pParentEnabled;
@@ -95,21 +133,41 @@ namespace OutlookHost
                     Label = Text(pElement, "label", control)
                 };
                 var isToggle = pElement.LocalName == "toggleButton" || pElement.LocalName == "checkBox";
+                var key = Tuple.Create(pRibbonId, pWindow, id);
                 if (isToggle)
                 {
-                    windowControl.Pressed = Flag(pElement, "pressed", control, false);
+                    bool pressed;
+                    lock (_pressed)
+                    {
+                        if (!_pressed.TryGetValue(key, out pressed))
+                        {
+                            _pressed[key] = pressed = Flag(pElement, "pressed", control, false);
+                        }
+                    }
+                    windowControl.Pressed = pressed;
                 }
                 var onAction = pElement.GetAttribute("onAction");
                 if (onAction.Length > 0)
                 {
-                    // A toggle's action gets its new state; a button's gets "cancel default" false.
-                    windowControl.Click = () => Invoke(onAction, control, isToggle ? !windowControl.Pressed.Value : false);
+                    // A toggle's action gets its new state, which it keeps; a button's gets
+                    // "cancel default" false.
+                    windowControl.Click = () =>
+                    {
+                        if (isToggle)
+                        {
+                            lock (_pressed)
+                            {
+                                _pressed[key] = !windowControl.Pressed.Value;
+                            }
+                        }
+                        Invoke(onAction, control, isToggle ? !windowControl.Pressed.Value : false);
+                    };
                 }
                 pControls.Add(windowControl);
             }
             foreach (var child in pElement.ChildNodes.OfType<XmlElement>())
             {
-                AddControls(child, pWindow, visible, enabled, pControls);
+                AddControls(pRibbonId, child, pWindow, visible, enabled, pControls);
             }
         }
 

@@ -52,7 +52,9 @@ namespace SharedAddin.GUI
                     // before returning.
                     Addin.SyncContext.Send(delegate
                     {
-                        result = MessageBox.Show(parentWindow, pMessage, pCaption, pButtons, pIcon);
+                        // No window found is no parent (as Windows takes a zero handle); Mono's box
+                        // cannot take a parent it did not make.
+                        result = MessageBox.Show(parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null, pMessage, pCaption, pButtons, pIcon);
                     }, null);
                 }
             }
