@@ -9,6 +9,7 @@ namespace Tests
     /// loads MailExpressOutlook2003Addin.dll from its build folder, and a user types commands,
     /// against the upload server stand-in.
     /// </summary>
+    [Collection(Outlook2003)]
     public sealed class Addin2003Tests : AddinInOutlookTests
     {
         public Addin2003Tests()

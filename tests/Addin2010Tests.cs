@@ -9,6 +9,7 @@ namespace Tests
     /// version 14 loads MailExpressOutlook2010Addin.dll from its build folder, takes its ribbon and
     /// calls its callbacks, and a user types commands, against the upload server stand-in.
     /// </summary>
+    [Collection(Outlook2010)]
     public sealed class Addin2010Tests : AddinInOutlookTests
     {
         public Addin2010Tests()

@@ -18,6 +18,12 @@ namespace Tests
     /// </summary>
     public abstract class AddinInOutlookTests : IDisposable
     {
+        /// <summary>
+        /// Tests of one add-in share the files beside it, so they run one after another.
+        /// </summary>
+        public const string Outlook2003 = "The 2003 add-in in Outlook";
+        public const string Outlook2010 = "The 2010 add-in in Outlook";
+
         protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
         private static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
         private static readonly string Build = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
@@ -28,6 +34,11 @@ namespace Tests
         private readonly int _version;
 
         protected readonly string _home;
+
+        /// <summary>
+        /// The add-in's build folder, where it keeps settings.config.
+        /// </summary>
+        protected string AddinFolder { get { return _addinFolder; } }
 
         /// <summary>
         /// pPart is the add-in's folder, pAddinName its assembly's and namespace's name.
