@@ -107,7 +107,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// The compose ribbon (008) as the stand-in shows it in pWindow.
+        /// The compose ribbon (008), loaded by the stand-in's ribbon host as Outlook 2010 loads it.
         /// </summary>
         private RibbonHost ComposeRibbon()
         {
@@ -320,14 +320,16 @@ namespace Tests
                 ServerPolicy.Instance.Settings.ReplyLinkEnforced = false;
             }
 
-            // The 2003 command bar's reply link list.
+            // The compose ribbon's reply link "always", then the 2003 command bar's list.
             Mail mail = Compose();
+            RibbonHost ribbon = ComposeRibbon();
+            Finished(ClickRibbon(ribbon, mail, "chbIncludeReplyLinkAlways"));
+            Assert.Equal(REPLY_LINK_INCLUDED.ALWAYS, Settings(mail).ReplyLinkIncluded);
             var replyLink = BarControl<ComboBoxControl>(mail.Window.CommandBars, Strings.GUI.CommandBars.InspectorCommandBar.ComboBoxIncludeReplyLinkCaption);
             _addin.OnUi(() => replyLink.Choose((int)REPLY_LINK_INCLUDED.WHEN_MANAGED));
             Assert.Equal(REPLY_LINK_INCLUDED.WHEN_MANAGED, Settings(mail).ReplyLinkIncluded);
 
-            // The compose ribbon's toggle: on, then off.
-            RibbonHost ribbon = ComposeRibbon();
+            // The compose ribbon's send secure toggle: on, then off.
             Finished(ClickRibbon(ribbon, mail, "toggleBtnSendSecure"));
             Assert.Equal(SEND_SECURE.YES, Settings(mail).IsSecureMessage);
             Finished(ClickRibbon(ribbon, mail, "toggleBtnSendSecure"));
@@ -430,6 +432,10 @@ namespace Tests
             }
             finally
             {
+                if (preprocessor != null)
+                {
+                    preprocessor.Dispose();
+                }
                 lock (AddinSettings.Instance)
                 {
                     AddinSettings.Instance.Language = string.Empty;

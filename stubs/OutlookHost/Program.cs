@@ -34,7 +34,7 @@ namespace OutlookHost
 
     internal class Program
     {
-        private const string USAGE = "usage: OutlookHost <version: 11, or 14 and up> [add-in assembly] [--account pop3|exchange] [--user <name>] [--smtp <address>] [--language <LCID>]";
+        private const string USAGE = "usage: OutlookHost <version: 11, or 14 and up> [add-in assembly] [--account pop3|exchange] [--user <name>] [--smtp <address>]";
 
         private const string HELP = @"new                      open a new mail in a compose window
 to <addresses>           add To recipients (separated by ; or ,)
@@ -84,7 +84,6 @@ help                     this list";
             var accountType = OlAccountType.olPop3;
             var user = Environment.UserName;
             var smtp = "user@example.com";
-            var language = 1033;
             for (var i = 1; i < pArgs.Length; i++)
             {
                 switch (pArgs[i])
@@ -98,15 +97,12 @@ help                     this list";
                     case "--smtp":
                         smtp = pArgs[++i];
                         break;
-                    case "--language":
-                        language = int.Parse(pArgs[++i]);
-                        break;
                     default:
                         addInPath = pArgs[i];
                         break;
                 }
             }
-            new Program().Run(version, addInPath, accountType, user, smtp, language);
+            new Program().Run(version, addInPath, accountType, user, smtp);
             Environment.Exit(0);
             return 0;
         }
@@ -119,13 +115,13 @@ help                     this list";
             }
         }
 
-        private void Run(int pVersion, string pAddInPath, OlAccountType pAccountType, string pUser, string pSmtp, int pLanguage)
+        private void Run(int pVersion, string pAddInPath, OlAccountType pAccountType, string pUser, string pSmtp)
         {
             _dataFolder = Path.Combine(Path.GetTempPath(), "OutlookHost-" + System.Diagnostics.Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(_dataFolder);
             _commandTarget = new Control();
             _commandTarget.CreateControl();
-            _application = new OutlookApplication(pVersion, pAccountType, pUser, pSmtp, _dataFolder) { LanguageID = pLanguage };
+            _application = new OutlookApplication(pVersion, pAccountType, pUser, pSmtp, _dataFolder);
             _application.Note += line => Out("event " + line);
             _application.Inspectors.NewInspector += Inspectors_NewInspector;
             var transport = new Timer { Interval = 500 };
