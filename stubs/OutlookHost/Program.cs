@@ -577,12 +577,37 @@ help                     this list";
         }
 
         /// <summary>
-        /// The text boxes, number boxes and lists a user can type into or pick from.
+        /// The text boxes, number boxes, lists, check boxes, option buttons and tabs a user can
+        /// type into, pick from, tick or select.
         /// </summary>
         private static List<System.Windows.Forms.Control> Fields(System.Windows.Forms.Control pParent)
         {
             return Children<System.Windows.Forms.Control>(pParent)
-                .Where(c => (c is TextBox && !(c.Parent is UpDownBase)) || c is NumericUpDown || c is ComboBox).ToList();
+                .Where(c => (c is TextBox && !(c.Parent is UpDownBase)) || c is NumericUpDown || c is ComboBox ||
+                            c is ListBox || c is CheckBox || c is RadioButton || c is TabControl).ToList();
+        }
+
+        /// <summary>
+        /// What a window tells the user beside its fields: the error icons' texts (of the
+        /// ErrorProviders the window holds) and a message box's text, which Mono draws itself.
+        /// </summary>
+        private static IEnumerable<string> Messages(Form pForm, int pIndex)
+        {
+            const BindingFlags fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            var text = pForm.GetType().GetField("msgbox_text", fields);
+            if (text != null)
+            {
+                yield return string.Format("text form={0} {1}", pIndex, ((string)text.GetValue(pForm)).Replace('\n', ' '));
+            }
+            foreach (var provider in pForm.GetType().GetFields(fields).Select(f => f.GetValue(pForm)).OfType<ErrorProvider>())
+            {
+                // Only the controls the provider already holds: Mono's GetError adds an icon to any other.
+                var held = (System.Collections.Hashtable)typeof(ErrorProvider).GetField("controls", fields).GetValue(provider);
+                foreach (var control in held.Keys.Cast<System.Windows.Forms.Control>().Where(c => provider.GetError(c).Length > 0))
+                {
+                    yield return string.Format("error form={0} name={1} text={2}", pIndex, control.Name, provider.GetError(control).Replace('\n', ' '));
+                }
+            }
         }
 
         private static string FieldValue(System.Windows.Forms.Control pField)
@@ -595,7 +620,20 @@ help                     this list";
             }
             if (comboBox != null)
             {
-                return comboBox.Text + " entries=" + string.Join("|", comboBox.Items.Cast<object>());
+                return comboBox.Text + " entries=" + string.Join("|", comboBox.Items.Cast<object>().Select(comboBox.GetItemText));
+            }
+            if (pField is ListBox)
+            {
+                return string.Join("|", ((ListBox)pField).Items.Cast<object>().Select(((ListBox)pField).GetItemText));
+            }
+            if (pField is TabControl)
+            {
+                var tabs = ((TabControl)pField).TabPages.Cast<TabPage>();
+                return ((TabControl)pField).SelectedTab.Text + " entries=" + string.Join("|", tabs.Select(t => t.Text));
+            }
+            if (pField is CheckBox || pField is RadioButton)
+            {
+                return (pField is CheckBox ? ((CheckBox)pField).Checked : ((RadioButton)pField).Checked) + " label=" + pField.Text.Replace("&", string.Empty);
             }
             return pField is NumericUpDown ? ((NumericUpDown)pField).Value.ToString() : pField.Text;
         }
@@ -611,6 +649,10 @@ help                     this list";
                 {
                     Out(string.Format("text form={0} {1}", index, label.Text.Replace('\n', ' ')));
                 }
+                foreach (var message in Messages(form, index))
+                {
+                    Out(message);
+                }
                 foreach (var field in Fields(form).Where(f => f.Visible))
                 {
                     Out(string.Format("field form={0} enabled={1} name={2} value={3}", index, field.Enabled, field.Name, FieldValue(field)));
@@ -624,7 +666,8 @@ help                     this list";
 
         /// <summary>
         /// "&lt;field name&gt; &lt;text&gt;": types the text into the visible, enabled field of that
-        /// name on the most recently opened window that has one; a list takes the entry of that text.
+        /// name on the most recently opened window that has one; a list takes the entry of that text,
+        /// tabs the tab of that text, a check box or option button True or False.
         /// </summary>
         private void Fill(string pArgument)
         {
@@ -640,16 +683,29 @@ help                     this list";
             var comboBox = field as ComboBox;
             if (comboBox != null)
             {
-                var entry = comboBox.Items.Cast<object>().FirstOrDefault(i => i.ToString().Equals(text, StringComparison.OrdinalIgnoreCase));
+                var entry = comboBox.Items.Cast<object>().FirstOrDefault(i => comboBox.GetItemText(i).Equals(text, StringComparison.OrdinalIgnoreCase));
                 if (entry == null)
                 {
                     throw new InvalidOperationException("no entry " + text + " in " + field.Name);
                 }
                 comboBox.SelectedItem = entry;
             }
-            else if (field is NumericUpDown)
+            else if (field is TabControl)
             {
-                ((NumericUpDown)field).Value = decimal.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                var tab = ((TabControl)field).TabPages.Cast<TabPage>().FirstOrDefault(t => t.Text.Equals(text, StringComparison.OrdinalIgnoreCase));
+                if (tab == null)
+                {
+                    throw new InvalidOperationException("no tab " + text + " in " + field.Name);
+                }
+                ((TabControl)field).SelectedTab = tab;
+            }
+            else if (field is CheckBox)
+            {
+                ((CheckBox)field).Checked = bool.Parse(text);
+            }
+            else if (field is RadioButton)
+            {
+                ((RadioButton)field).Checked = bool.Parse(text);
             }
             else
             {

@@ -52,7 +52,8 @@ namespace SharedAddin.GUI
                     // before returning.
                     Addin.SyncContext.Send(delegate
                     {
-                        result = MessageBox.Show(parentWindow, pMessage, pCaption, pButtons, pIcon);
+                        // A window not found (Handle zero) means no parent, which Mono's box needs.
+                        result = MessageBox.Show(parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null, pMessage, pCaption, pButtons, pIcon);
                     }, null);
                 }
             }

@@ -30,17 +30,32 @@ namespace SharedAddin.GUI
 		{
 			string inspectorClassName = GetInspectorClassName(pInspector);
 			string caption = pInspector.Caption;
-			Handle = NativeMethods.FindWindowW(inspectorClassName, caption);
+			Handle = FindWindow(inspectorClassName, caption);
 		}
 
 		public OutlookWin32Window(Explorer pExplorer)
 		{
 			string caption = pExplorer.Caption;
-			Handle = NativeMethods.FindWindowW(EXPLORER_CLASS_NAME_STANDARD, caption);
+			Handle = FindWindow(EXPLORER_CLASS_NAME_STANDARD, caption);
 		}
 		#endregion #region public instance methods
 
 		#region private instance methods
+		/// <summary>
+		/// user32 is Windows-only: under Mono the call fails, and no window is found (Handle zero).
+		/// </summary>
+		private static IntPtr FindWindow(string pClassName, string pCaption)
+		{
+			try
+			{
+				return NativeMethods.FindWindowW(pClassName, pCaption);
+			}
+			catch (TypeLoadException)
+			{
+				return IntPtr.Zero;
+			}
+		}
+
 		private string GetInspectorClassName(Inspector pInspector)
 		{
 			string default_class_name = INSPECTOR_CLASS_NAME_STANDARD;

@@ -28,6 +28,19 @@ namespace SharedAddin.GUI.Controls
             _lblMessage.Text = pMessage;
         }
 
+        /// <summary>
+        /// Hiding a modal window ends its ShowDialog on Windows; Mono's modal loop runs on until a
+        /// dialog result is set, so the owner's hide sets one (not Cancel, which is the user's).
+        /// </summary>
+        protected override void OnVisibleChanged(System.EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (!Visible && Modal && DialogResult == DialogResult.None)
+            {
+                DialogResult = DialogResult.Abort;
+            }
+        }
+
         private void InitializeComponent()
         {
             _lblMessage = new Label { AutoEllipsis = true, Location = new Point(12, 12), Size = new Size(360, 40) };

@@ -143,10 +143,9 @@ namespace SharedAddin.GUI.Forms
             this.tabPagePolicy.Controls.Add(this.rbNotRequired);
             this.tabPagePolicy.Controls.Add(this.rbBasedOnPolicy);
             this.tabPagePolicy.Controls.Add(this.pnlBasedOnPolicy);
-            this.errorProvider.SetError(this.tabPagePolicy, resources.GetString("tabPagePolicy.Error"));
+            // Mono's ErrorProvider puts its icon window in the control's parent, and a TabControl takes
+            // only TabPages, so the tab pages keep no (empty) error settings here.
             this.tabPagePolicy.Font = null;
-            this.errorProvider.SetIconAlignment(this.tabPagePolicy, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("tabPagePolicy.IconAlignment"))));
-            this.errorProvider.SetIconPadding(this.tabPagePolicy, ((int)(resources.GetObject("tabPagePolicy.IconPadding"))));
             this.tabPagePolicy.Name = "tabPagePolicy";
             this.tabPagePolicy.UseVisualStyleBackColor = true;
             // 
@@ -324,10 +323,7 @@ namespace SharedAddin.GUI.Forms
             this.tabPageSendOptions.Controls.Add(this.gbAuthenticationOptions);
             this.tabPageSendOptions.Controls.Add(this.gbLanguageSendOptions);
             this.tabPageSendOptions.Controls.Add(this.gbGeneralSendOptions);
-            this.errorProvider.SetError(this.tabPageSendOptions, resources.GetString("tabPageSendOptions.Error"));
             this.tabPageSendOptions.Font = null;
-            this.errorProvider.SetIconAlignment(this.tabPageSendOptions, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("tabPageSendOptions.IconAlignment"))));
-            this.errorProvider.SetIconPadding(this.tabPageSendOptions, ((int)(resources.GetObject("tabPageSendOptions.IconPadding"))));
             this.tabPageSendOptions.Name = "tabPageSendOptions";
             this.tabPageSendOptions.UseVisualStyleBackColor = true;
             // 
@@ -506,10 +502,7 @@ namespace SharedAddin.GUI.Forms
             this.tabPageReplyOptions.Controls.Add(this.rbIncludeReplyLinkAlways);
             this.tabPageReplyOptions.Controls.Add(this.rbIncludeReplyLinkWhenManaged);
             this.tabPageReplyOptions.Controls.Add(this.rbDoNotIncludeReplyLink);
-            this.errorProvider.SetError(this.tabPageReplyOptions, resources.GetString("tabPageReplyOptions.Error"));
             this.tabPageReplyOptions.Font = null;
-            this.errorProvider.SetIconAlignment(this.tabPageReplyOptions, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("tabPageReplyOptions.IconAlignment"))));
-            this.errorProvider.SetIconPadding(this.tabPageReplyOptions, ((int)(resources.GetObject("tabPageReplyOptions.IconPadding"))));
             this.tabPageReplyOptions.Name = "tabPageReplyOptions";
             this.tabPageReplyOptions.UseVisualStyleBackColor = true;
             // 
@@ -555,10 +548,7 @@ namespace SharedAddin.GUI.Forms
             this.tabPageOffline.Controls.Add(this.rbWaitForServer);
             this.tabPageOffline.Controls.Add(this.rbSendWithOutlook);
             this.tabPageOffline.Controls.Add(this.rbPromptSender);
-            this.errorProvider.SetError(this.tabPageOffline, resources.GetString("tabPageOffline.Error"));
             this.tabPageOffline.Font = null;
-            this.errorProvider.SetIconAlignment(this.tabPageOffline, ((System.Windows.Forms.ErrorIconAlignment)(resources.GetObject("tabPageOffline.IconAlignment"))));
-            this.errorProvider.SetIconPadding(this.tabPageOffline, ((int)(resources.GetObject("tabPageOffline.IconPadding"))));
             this.tabPageOffline.Name = "tabPageOffline";
             this.tabPageOffline.UseVisualStyleBackColor = true;
             // 
