@@ -9,11 +9,16 @@ namespace Tests
     /// loads MailExpressOutlook2003Addin.dll from its build folder, and a user types commands,
     /// against the upload server stand-in.
     /// </summary>
-    public sealed class Addin2003Tests : AddinInOutlookTests
+    public sealed class Addin2003Tests : AddinWindowsTests
     {
         public Addin2003Tests()
             : base("003_MailExpressOutlook2003Addin", "MailExpressOutlook2003Addin", 11)
         {
+        }
+
+        protected override string[] WindowButtons
+        {
+            get { return new[] { "Configuration...", "Options...", "About", "Help Guide", "Knowledge Base", "Show Developer Tools" }; }
         }
 
         [Fact]
@@ -59,6 +64,33 @@ namespace Tests
 
                     outlook.Quit();
                 }
+            }
+        }
+
+        /// <summary>
+        /// The mistakes General Configuration checks (the window is the same on both hosts): an
+        /// empty server name, a port out of range, a server name that forms no address.
+        /// </summary>
+        [Fact]
+        public void GeneralConfiguration_HarmlessMistakes_ShowTheCodesOwnMessages()
+        {
+            using (var outlook = StartOutlook())
+            {
+                outlook.Type("click Configuration...");
+                outlook.Poll("forms", l => l.EndsWith(" caption=General Configuration"));
+                outlook.Command("fill tbServerHost");
+                outlook.Command("fill spPort 70000");
+                outlook.Command("press OK");
+                List<string> form = outlook.Poll("forms", l => l == "error form=1 name=tbServerHost text=Enter the name of the server.");
+                Assert.Contains("field form=1 enabled=True name=spPort value=65535", form);
+
+                outlook.Command("fill tbServerHost bad host");
+                outlook.Command("press Test Connection");
+                outlook.Poll("forms", l => l == "text form=2 The server name and port do not form a valid address.");
+                outlook.Command("press OK");
+                outlook.Command("press Cancel");
+                outlook.Expect(l => l == "ok click");
+                outlook.Quit();
             }
         }
     }

@@ -9,11 +9,16 @@ namespace Tests
     /// version 14 loads MailExpressOutlook2010Addin.dll from its build folder, takes its ribbon and
     /// calls its callbacks, and a user types commands, against the upload server stand-in.
     /// </summary>
-    public sealed class Addin2010Tests : AddinInOutlookTests
+    public sealed class Addin2010Tests : AddinWindowsTests
     {
         public Addin2010Tests()
             : base("005_MailExpressOutlook2010Addin", "MailExpressOutlook2010Addin", 14)
         {
+        }
+
+        protected override string[] WindowButtons
+        {
+            get { return new[] { "btnGeneralConfiguration", "btnMessageOptions", "btnAbout", "btnHelpGuide", "btnKnowledgebase", "btnDeveloperTools" }; }
         }
 
         [Fact]

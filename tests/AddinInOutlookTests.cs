@@ -23,7 +23,7 @@ namespace Tests
         private static readonly string Build = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         private static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(Build));
         private static readonly string Root = Path.GetFullPath(Path.Combine(Build, "..", "..", "..", ".."));
-        private readonly string _addinFolder;
+        protected readonly string _addinFolder;
         private readonly string _addinName;
         private readonly int _version;
 

@@ -128,7 +128,7 @@ namespace Tests
     /// state, the service timeouts, the saved package and the file-size texts.
     /// </summary>
     [Collection(AddinCollection.Name)]
-    public sealed class SharedAddinTests
+    public sealed partial class SharedAddinTests
     {
         private const long MB = 1024 * 1024;
         private readonly AddinFixture _addin;

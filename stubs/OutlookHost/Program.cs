@@ -52,8 +52,9 @@ list <folder>            the items of a folder
 show <folder> <n>        item n of a folder in full
 open <folder> <n>        open item n of a folder in a window
 close                    close the active compose or read window
-forms                    the open windows of the add-in: their texts, fields and buttons
-fill <field> <text>      type text into a field of an open window (or pick a list entry)
+forms                    the open windows of the add-in: their texts, error icons, fields and buttons
+fill <field> <text>      type text into a field of an open window (or pick a list entry or
+                         a tab; True or False ticks a check box or option button)
 press <button text>      press a button in an open window
 quit                     close Outlook
 help                     this list";
@@ -710,6 +711,11 @@ help                     this list";
             else
             {
                 field.Text = text;
+                if (field is UpDownBase)
+                {
+                    // A number box takes typed text in (within its range) when the user moves on.
+                    typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(field, null);
+                }
             }
         }
 
