@@ -179,14 +179,23 @@ namespace Tests
             {
                 Type("click " + pControl);
                 Poll("forms", l => l.EndsWith(" caption=General Configuration"));
+                FillConnection(pPort, "secret");
+                Command("fill tbLogFileLocation " + pLog);
+                Command("press OK");
+                Expect(l => l == "ok click");
+            }
+
+            /// <summary>
+            /// Types the upload server stand-in's connection into the open General Configuration
+            /// window, with that password.
+            /// </summary>
+            public void FillConnection(int pPort, string pPassword)
+            {
                 Command("fill tbServerHost localhost");
                 Command("fill spPort " + pPort);
                 Command("fill cmbLoginType User name and password");
                 Command("fill tbUsername alice");
-                Command("fill tbPassword secret");
-                Command("fill tbLogFileLocation " + pLog);
-                Command("press OK");
-                Expect(l => l == "ok click");
+                Command("fill tbPassword " + pPassword);
             }
 
             /// <summary>

@@ -1,8 +1,20 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
+using System.Xml.Serialization;
+using Microsoft.Office.Interop.Outlook;
+using OfficeStandIn;
+using SharedAddin;
+using SharedAddin.Entity;
+using SharedAddin.GUI.Forms;
+using SharedAddin.Settings;
+using SharedAddin.Util;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace Tests
 {
@@ -72,11 +84,7 @@ namespace Tests
             {
                 outlook.Type("click " + WindowButtons[0]);
                 outlook.Poll("forms", l => l.EndsWith(" caption=General Configuration"));
-                outlook.Command("fill tbServerHost localhost");
-                outlook.Command("fill spPort " + server.Port);
-                outlook.Command("fill cmbLoginType User name and password");
-                outlook.Command("fill tbUsername alice");
-                outlook.Command("fill tbPassword wrong");
+                outlook.FillConnection(server.Port, "wrong");
                 outlook.Command("fill tbLogFileLocation " + log);
 
                 // Test Connection runs checkVersion and connect: a wrong password gets the
@@ -213,10 +221,7 @@ namespace Tests
                 outlook.Command("press Apply");
                 outlook.Type("click " + WindowButtons[0]);
                 outlook.Poll("forms", l => l.EndsWith(" caption=General Configuration"));
-                outlook.Command("fill spPort " + server.Port);
-                outlook.Command("fill cmbLoginType User name and password");
-                outlook.Command("fill tbUsername alice");
-                outlook.Command("fill tbPassword secret");
+                outlook.FillConnection(server.Port, "secret");
                 outlook.Command("press Test Connection");
                 outlook.Poll("forms", l => l.EndsWith(" The connection test failed. (Invalid request)"));
                 outlook.Command("press OK");
@@ -227,29 +232,14 @@ namespace Tests
             }
         }
     }
-}
-namespace Tests
-{
-    using System;
-    using System.IO;
-    using System.Reflection;
-    using System.Threading;
-    using System.Xml.Serialization;
-    using SharedAddin;
-    using Microsoft.Office.Interop.Outlook;
-    using OfficeStandIn;
-    using SharedAddin.Entity;
-    using SharedAddin.GUI.Forms;
-    using SharedAddin.Settings;
-    using SharedAddin.Util;
-    using Forms = System.Windows.Forms;
 
     /// <summary>
-    /// The Send Options window of one mail, from the Send Options button of the mail's window (the
-    /// Outlook 2003 toolbar the running add-in adds). The button is disabled while the add-in has
-    /// no licence, so these tests begin behind the check by their own call: the add-in is pointed
-    /// at an upload server stand-in and its state cleared, which reconnects it and loads the
-    /// server's policy; the state and the connection settings are put back afterwards.
+    /// The windows of the running add-in that a licence opens: the Send Options window of one
+    /// mail, from the Send Options button of the mail's window (the Outlook 2003 toolbar the
+    /// add-in adds), and the status window's view of a package. The button is disabled while the
+    /// add-in has no licence, so these tests begin behind the check by their own call: the add-in
+    /// is pointed at an upload server stand-in and its state cleared, which reconnects it and loads
+    /// the server's policy; the connection settings and the state are put back afterwards.
     /// </summary>
     public sealed partial class SharedAddinTests
     {
@@ -501,8 +491,14 @@ namespace Tests
                 return form;
             }
 
+            /// <summary>
+            /// The state goes back disconnected, so that nothing calls the server after it stops;
+            /// the add-in has taken it in once the button is disabled again.
+            /// </summary>
             public void Dispose()
             {
+                AddinState.Instance.State = _state | ADDIN_STATE.DISCONNECTED;
+                WaitUntil(() => !_sendOptions.Enabled, "the add-in to take its state back");
                 AddinSettings settings = AddinSettings.Instance;
                 _addin.OnUi(() =>
                 {
@@ -516,7 +512,6 @@ namespace Tests
                         settings.Password = (string)_connection[4];
                     }
                 });
-                AddinState.Instance.State = _state;
                 _server.Dispose();
             }
         }
