@@ -53,7 +53,8 @@ namespace SharedAddin.GUI
                     Addin.SyncContext.Send(delegate
                     {
                         // A window not found (Handle zero) means no parent, which Mono's box needs.
-                        result = MessageBox.Show(parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null, pMessage, pCaption, pButtons, pIcon);
+                        IWin32Window owner = parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null;
+                        result = MessageBox.Show(owner, pMessage, pCaption, pButtons, pIcon);
                     }, null);
                 }
             }
