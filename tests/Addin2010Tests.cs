@@ -10,11 +10,16 @@ namespace Tests
     /// calls its callbacks, and a user types commands, against the upload server stand-in.
     /// </summary>
     [Collection(Outlook2010)]
-    public sealed class Addin2010Tests : AddinInOutlookTests
+    public sealed class Addin2010Tests : AddinWindowsTests
     {
         public Addin2010Tests()
             : base("005_MailExpressOutlook2010Addin", "MailExpressOutlook2010Addin", 14)
         {
+        }
+
+        protected override string[] WindowButtons
+        {
+            get { return new[] { "btnGeneralConfiguration", "btnMessageOptions", "btnAbout", "btnHelpGuide", "btnKnowledgebase", "btnDeveloperTools" }; }
         }
 
         [Fact]

@@ -29,16 +29,11 @@ namespace Tests
         private static readonly string Build = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         private static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(Build));
         private static readonly string Root = Path.GetFullPath(Path.Combine(Build, "..", "..", "..", ".."));
-        private readonly string _addinFolder;
+        protected readonly string _addinFolder;
         private readonly string _addinName;
         private readonly int _version;
 
         protected readonly string _home;
-
-        /// <summary>
-        /// The add-in's build folder, where it keeps settings.config.
-        /// </summary>
-        protected string AddinFolder { get { return _addinFolder; } }
 
         /// <summary>
         /// pPart is the add-in's folder, pAddinName its assembly's and namespace's name.
@@ -190,14 +185,23 @@ namespace Tests
             {
                 Type("click " + pControl);
                 Poll("forms", l => l.EndsWith(" caption=General Configuration"));
+                FillConnection(pPort, "secret");
+                Command("fill tbLogFileLocation " + pLog);
+                Command("press OK");
+                Expect(l => l == "ok click");
+            }
+
+            /// <summary>
+            /// Types the upload server stand-in's connection into the open General Configuration
+            /// window, with that password.
+            /// </summary>
+            public void FillConnection(int pPort, string pPassword)
+            {
                 Command("fill tbServerHost localhost");
                 Command("fill spPort " + pPort);
                 Command("fill cmbLoginType User name and password");
                 Command("fill tbUsername alice");
-                Command("fill tbPassword secret");
-                Command("fill tbLogFileLocation " + pLog);
-                Command("press OK");
-                Expect(l => l == "ok click");
+                Command("fill tbPassword " + pPassword);
             }
 
             /// <summary>

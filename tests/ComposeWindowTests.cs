@@ -544,7 +544,7 @@ namespace Tests
                 Assert.Contains(outlook.Command("buttons"), l => l.StartsWith("control id=inspectorGroup ") && l.Contains(" visible=False "));
                 outlook.Quit();
             }
-            Assert.Contains("<PrimaryToolbarVisible>false</PrimaryToolbarVisible>", File.ReadAllText(Path.Combine(AddinFolder, "settings.config")));
+            Assert.Contains("<PrimaryToolbarVisible>false</PrimaryToolbarVisible>", File.ReadAllText(Path.Combine(_addinFolder, "settings.config")));
 
             using (var outlook = StartOutlook())
             {
@@ -594,7 +594,7 @@ namespace Tests
                 Assert.All(outlook.Command("buttons").Where(l => l.StartsWith("control ")), l => Assert.Contains(" visible=False ", l));
                 outlook.Quit();
             }
-            Assert.Contains("<PrimaryToolbarVisible>false</PrimaryToolbarVisible>", File.ReadAllText(Path.Combine(AddinFolder, "settings.config")));
+            Assert.Contains("<PrimaryToolbarVisible>false</PrimaryToolbarVisible>", File.ReadAllText(Path.Combine(_addinFolder, "settings.config")));
 
             using (var outlook = StartOutlook())
             {

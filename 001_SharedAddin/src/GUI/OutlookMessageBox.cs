@@ -52,9 +52,9 @@ namespace SharedAddin.GUI
                     // before returning.
                     Addin.SyncContext.Send(delegate
                     {
-                        // No window found is no parent (as Windows takes a zero handle); Mono's box
-                        // cannot take a parent it did not make.
-                        result = MessageBox.Show(parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null, pMessage, pCaption, pButtons, pIcon);
+                        // A window not found (Handle zero) means no parent, which Mono's box needs.
+                        IWin32Window owner = parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null;
+                        result = MessageBox.Show(owner, pMessage, pCaption, pButtons, pIcon);
                     }, null);
                 }
             }

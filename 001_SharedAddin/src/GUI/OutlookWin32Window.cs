@@ -42,7 +42,7 @@ namespace SharedAddin.GUI
 
 		#region private instance methods
 		/// <summary>
-		/// Where there is no user32 to ask (Mono off Windows), no window is found either.
+		/// user32 is Windows-only: under Mono the call fails, and no window is found (Handle zero).
 		/// </summary>
 		private static IntPtr FindWindow(string pClassName, string pCaption)
 		{
@@ -50,7 +50,7 @@ namespace SharedAddin.GUI
 			{
 				return NativeMethods.FindWindowW(pClassName, pCaption);
 			}
-			catch (System.Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+			catch (TypeLoadException)
 			{
 				return IntPtr.Zero;
 			}
