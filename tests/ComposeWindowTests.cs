@@ -270,13 +270,13 @@ namespace Tests
         {
             Mail mail = Compose();
             var file = NewFile("page.txt", 5);
-            _addin.OnUi(() =>
+            Finished(Start(() =>
             {
                 for (var i = 0; i < AddinSettings.MaxAttachmentsPerEmail; i++)
                 {
                     mail.Attachments.Add(file, OlAttachmentType.olByValue, Type.Missing, Type.Missing);
                 }
-            });
+            }));
 
             var done = Start(() =>
             {
@@ -326,7 +326,7 @@ namespace Tests
             Finished(ClickRibbon(ribbon, mail, "chbIncludeReplyLinkAlways"));
             Assert.Equal(REPLY_LINK_INCLUDED.ALWAYS, Settings(mail).ReplyLinkIncluded);
             var replyLink = BarControl<ComboBoxControl>(mail.Window.CommandBars, Strings.GUI.CommandBars.InspectorCommandBar.ComboBoxIncludeReplyLinkCaption);
-            _addin.OnUi(() => replyLink.Choose((int)REPLY_LINK_INCLUDED.WHEN_MANAGED));
+            Finished(Start(() => replyLink.Choose((int)REPLY_LINK_INCLUDED.WHEN_MANAGED)));
             Assert.Equal(REPLY_LINK_INCLUDED.WHEN_MANAGED, Settings(mail).ReplyLinkIncluded);
 
             // The compose ribbon's send secure toggle: on, then off.
@@ -372,7 +372,7 @@ namespace Tests
             try
             {
                 var sendInvitation = BarControl<ButtonControl>(_addin.Outlook.Explorer.CommandBars, Strings.GUI.CommandBars.PrimaryCommandBarPopup.ButtonSendInviteCaption);
-                _addin.OnUi(sendInvitation.Execute);
+                Finished(Start(sendInvitation.Execute));
 
                 var invitation = ((InspectorWindow)_addin.Outlook.ActiveInspector()).Mail;
                 Assert.Equal("Une invitation", invitation.Subject);
