@@ -1,11 +1,14 @@
 // Stand-in for Outlook itself: an in-memory Outlook.Application with one account, one store and its
 // default folders, the explorer and inspector windows with their events, ItemSend on Send, and a
 // transport that keeps submitted items in the Outbox until their deferred delivery time and then
-// moves them to Sent Items. Nothing here is COM.
+// moves them to Sent Items. Like Outlook, it keeps its mailbox between runs: what Exit leaves in the
+// data folder, the next start there reads back. Nothing here is COM.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 using Control = System.Windows.Forms.Control;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
@@ -53,13 +56,26 @@ namespace OfficeStandIn
             _uiThread = new Control();
             _uiThread.CreateControl();
             _inspectors = new InspectorList(this);
-            var store = new MailStore(this);
+            var saved = File.Exists(StorePath) ? (SavedStore)new BinaryFormatter().Deserialize(new MemoryStream(File.ReadAllBytes(StorePath))) : null;
+            var store = new MailStore(this, saved == null ? null : saved.StoreID);
             Account = new MailAccount(this, pAccountType, pUserName, pSmtpAddress, store);
             _session = new Session(this);
             Explorer = new ExplorerWindow(this);
             _explorers.Add(Explorer);
             Current = this;
+            if (saved != null)
+            {
+                foreach (var item in saved.Items)
+                {
+                    store.Folder(item.Folder).Add(Mail.FromSaved(this, item));
+                }
+            }
         }
+
+        /// <summary>
+        /// The mailbox Exit leaves in the data folder.
+        /// </summary>
+        private string StorePath { get { return Path.Combine(DataFolder, "store.dat"); } }
 
         public int MajorVersion { get; private set; }
         public string Version { get; private set; }
@@ -140,6 +156,16 @@ namespace OfficeStandIn
                 _explorers.Remove(Explorer);
             }
             Raise("Quit", Quit);
+            var saved = new SavedStore { StoreID = Store.StoreID };
+            foreach (var folder in new[] { OlDefaultFolders.olFolderInbox, OlDefaultFolders.olFolderOutbox, OlDefaultFolders.olFolderSentMail,
+                                           OlDefaultFolders.olFolderDrafts, OlDefaultFolders.olFolderDeletedItems })
+            {
+                saved.Items.AddRange(Store.Folder(folder).Snapshot().ConvertAll(pMail => pMail.ToSaved(folder)));
+            }
+            using (var stream = File.Create(StorePath))
+            {
+                new BinaryFormatter().Serialize(stream, saved);
+            }
         }
 
         #endregion
@@ -350,9 +376,9 @@ namespace OfficeStandIn
     {
         private readonly Dictionary<OlDefaultFolders, MailFolder> _folders = new Dictionary<OlDefaultFolders, MailFolder>();
 
-        internal MailStore(OutlookApplication pApplication)
+        internal MailStore(OutlookApplication pApplication, string pStoreID)
         {
-            StoreID = "0000000038A1BB1005E5101AA1BB08002B2A56C20000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
+            StoreID = pStoreID ?? "0000000038A1BB1005E5101AA1BB08002B2A56C20000" + Guid.NewGuid().ToString("N").ToUpperInvariant();
             _folders[OlDefaultFolders.olFolderInbox] = new MailFolder(pApplication, this, "Inbox");
             _folders[OlDefaultFolders.olFolderOutbox] = new MailFolder(pApplication, this, "Outbox");
             _folders[OlDefaultFolders.olFolderSentMail] = new MailFolder(pApplication, this, "Sent Items");

@@ -248,6 +248,42 @@ namespace OfficeStandIn
             }
         }
 
+        internal SavedItem ToSaved(OlDefaultFolders pFolder)
+        {
+            return new SavedItem
+            {
+                Folder = pFolder, EntryID = EntryID, Subject = _subject, Body = _body, HtmlBody = _htmlBody, BodyFormat = _bodyFormat,
+                DeferredDeliveryTime = DeferredDeliveryTime, DeleteAfterSubmit = DeleteAfterSubmit, Submitted = Submitted, Sent = Sent,
+                Properties = NamedProperties.Copy(),
+                Recipients = _recipients.ConvertAll(pRecipient => new KeyValuePair<string, int>(pRecipient.Name, pRecipient.Type)),
+                Attachments = _attachments.ConvertAll(pAttachment => new SavedAttachment
+                {
+                    Path = pAttachment.StoredPath, DisplayName = pAttachment.DisplayName, Properties = pAttachment.Properties.Copy()
+                })
+            };
+        }
+
+        internal static Mail FromSaved(OutlookApplication pApplication, SavedItem pItem)
+        {
+            var mail = new Mail(pApplication)
+            {
+                EntryID = pItem.EntryID, _subject = pItem.Subject, _body = pItem.Body, _htmlBody = pItem.HtmlBody, _bodyFormat = pItem.BodyFormat,
+                DeferredDeliveryTime = pItem.DeferredDeliveryTime, DeleteAfterSubmit = pItem.DeleteAfterSubmit, Submitted = pItem.Submitted, Sent = pItem.Sent
+            };
+            mail.NamedProperties.CopyFrom(pItem.Properties);
+            foreach (var recipient in pItem.Recipients)
+            {
+                mail._recipients.Add(new MailRecipient(pApplication, mail, recipient.Key) { Type = recipient.Value });
+            }
+            foreach (var saved in pItem.Attachments)
+            {
+                var attachment = new MailAttachment(mail, saved.Path, saved.DisplayName);
+                attachment.Properties.CopyFrom(saved.Properties);
+                mail._attachments.Add(attachment);
+            }
+            return mail;
+        }
+
         internal void RaiseAttachmentAdd(MailAttachment pAttachment)
         {
             _application.Raise("AttachmentAdd", AttachmentAdd, pAttachment);
@@ -453,7 +489,7 @@ namespace OfficeStandIn
 
         private Mail _mail;
 
-        private MailAttachment(Mail pMail, string pStoredPath, string pDisplayName)
+        internal MailAttachment(Mail pMail, string pStoredPath, string pDisplayName)
         {
             _mail = pMail;
             StoredPath = pStoredPath;
@@ -595,10 +631,15 @@ namespace OfficeStandIn
         {
             lock (pOther._values)
             {
-                foreach (var pair in pOther._values)
-                {
-                    _values[pair.Key] = pair.Value;
-                }
+                CopyFrom(pOther._values);
+            }
+        }
+
+        internal void CopyFrom(Dictionary<string, object> pValues)
+        {
+            foreach (var pair in pValues)
+            {
+                _values[pair.Key] = pair.Value;
             }
         }
 
@@ -739,5 +780,35 @@ namespace OfficeStandIn
             }
             throw new COMException(string.Format("Cannot parse condition. Error at \"{0}\".", pFilter), unchecked((int)0x80020009));
         }
+    }
+
+    /// <summary>
+    /// An item as the store file keeps it (see OutlookApplication.Exit).
+    /// </summary>
+    [Serializable]
+    internal class SavedItem
+    {
+        public OlDefaultFolders Folder;
+        public string EntryID, Subject, Body, HtmlBody;
+        public OlBodyFormat BodyFormat;
+        public DateTime DeferredDeliveryTime;
+        public bool DeleteAfterSubmit, Submitted, Sent;
+        public Dictionary<string, object> Properties;
+        public List<KeyValuePair<string, int>> Recipients;
+        public List<SavedAttachment> Attachments;
+    }
+
+    [Serializable]
+    internal class SavedAttachment
+    {
+        public string Path, DisplayName;
+        public Dictionary<string, object> Properties;
+    }
+
+    [Serializable]
+    internal class SavedStore
+    {
+        public string StoreID;
+        public List<SavedItem> Items = new List<SavedItem>();
     }
 }

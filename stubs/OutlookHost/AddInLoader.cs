@@ -9,6 +9,9 @@ using Microsoft.Office.Core;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using OfficeStandIn;
 
+// The tests load an add-in in-process with this loader, as this host loads it.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace OutlookHost
 {
     internal class AddInLoader : IRuntimeServiceProvider, IHostItemProvider

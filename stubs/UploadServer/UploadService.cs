@@ -53,13 +53,17 @@ namespace UploadServer
         }
 
         /// <summary>
-        /// The policy file that ships with the stand-in: the fields of a PolicyResponse as XML.
+        /// The policy file that ships with the stand-in, or the one its administrator put in its
+        /// folder (read at each call, so a changed policy applies at once): the fields of a
+        /// PolicyResponse as XML.
         /// </summary>
         public PolicyResponse GetPolicy()
         {
+            string ownPolicyPath = Path.Combine(_folder, Path.GetFileName(_policyPath));
+
             try
             {
-                using (var stream = File.OpenRead(_policyPath))
+                using (var stream = File.OpenRead(File.Exists(ownPolicyPath) ? ownPolicyPath : _policyPath))
                 {
                     var policy = (PolicyResponse)PolicySerializer.Deserialize(stream);
                     policy.result = resultStatus.OK;

@@ -287,8 +287,8 @@ namespace SharedAddin.Processors
             using (ComObjectWrapper<Outlook.MAPIFolder> sentFolder =
                        pPackage.GetFolderFromStore(Outlook.OlDefaultFolders.olFolderSentMail).WithComCleanup())
             {
-                // Waiting for delivery: the mail is looked for in the outbox; otherwise it is
-                // looked for in the sent folder.
+                // Waiting for delivery, the mail may have left the outbox for the sent folder; in
+                // every earlier state it waits in the outbox.
                 if (pPackage.State == PACKAGE_STATE.PENDING_EMAIL_DELIVERY)
                     using (ComObjectWrapper<Outlook.Items> outboxItems = sentFolder.Resource.Items.WithComCleanup())
                     {   //If there is no email in the outbox, and the sent folder holds no items
@@ -300,8 +300,8 @@ namespace SharedAddin.Processors
                         //Otherwise continue
                         return false;
                     }
-                //Else check the sent folder because we are pending package upload
-                if (!pPackage.GetCorrespondingEmailFromFolder(ref pMailItem, Outlook.OlDefaultFolders.olFolderSentMail))
+                //Else check the outbox because we are pending package upload
+                if (!pPackage.GetCorrespondingEmailFromFolder(ref pMailItem, Outlook.OlDefaultFolders.olFolderOutbox))
                     return true;
                 //Else continue
                 return false;

@@ -133,14 +133,15 @@ namespace SharedAddin.Upload
         }
 
         /// <summary>
-        /// Runs at shutdown, after ApplicationExiting is set: ending the queue releases the
-        /// transfer thread, then the segment workers are ended and joined.
+        /// Runs at shutdown, after ApplicationExiting is set: ending the package queue and then the
+        /// segment queues (the workers are ended and joined) releases the transfer thread, also
+        /// when it waits on a segment part-way through a file.
         /// </summary>
         public void Dispose()
         {
             _packageQueue.End();
-            _transferThread.Join();
             _packageTransfer.Dispose();
+            _transferThread.Join();
             _globalProgressMeter.Dispose();
         }
 
