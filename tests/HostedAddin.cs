@@ -38,7 +38,7 @@ namespace Tests
         public void Dispose()
         {
             _hosts.ForEach(h => h.Dispose());
-            Directory.Delete(_folder, true);
+            if (Environment.GetEnvironmentVariable("I10KEEP") == null) Directory.Delete(_folder, true);
         }
 
         protected string NewFile(string pName, int pSize)
