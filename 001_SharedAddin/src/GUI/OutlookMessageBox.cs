@@ -52,7 +52,9 @@ namespace SharedAddin.GUI
                     // before returning.
                     Addin.SyncContext.Send(delegate
                     {
-                        result = MessageBox.Show(parentWindow, pMessage, pCaption, pButtons, pIcon);
+                        // A window not found (Handle zero) means no parent, which Mono's box needs.
+                        IWin32Window owner = parentWindow != null && parentWindow.Handle != IntPtr.Zero ? parentWindow : null;
+                        result = MessageBox.Show(owner, pMessage, pCaption, pButtons, pIcon);
                     }, null);
                 }
             }
