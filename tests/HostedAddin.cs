@@ -38,7 +38,7 @@ namespace Tests
         public void Dispose()
         {
             _hosts.ForEach(h => h.Dispose());
-            if (Environment.GetEnvironmentVariable("I10KEEP") == null) Directory.Delete(_folder, true);
+            Directory.Delete(_folder, true);
         }
 
         protected string NewFile(string pName, int pSize)
@@ -447,19 +447,27 @@ namespace Tests
         }
 
         /// <summary>
-        /// Presses the button of that text (without accelerator marks) once one shows in an open
-        /// window of the add-in.
+        /// Presses the button, or ticks the check box, of that text (without accelerator marks)
+        /// once one shows in an open window of the add-in.
         /// </summary>
         public void Press(string pText)
         {
-            Forms.Button button = null;
+            Forms.ButtonBase button = null;
             Until(() =>
             {
-                OnUi(() => button = Forms.Application.OpenForms.Cast<Forms.Form>().SelectMany(Children).OfType<Forms.Button>()
+                OnUi(() => button = Forms.Application.OpenForms.Cast<Forms.Form>().SelectMany(Children).OfType<Forms.ButtonBase>()
                     .LastOrDefault(b => b.Visible && b.Enabled && b.Text.Replace("&", string.Empty) == pText));
                 return button != null;
             }, "a button " + pText);
-            _ui.BeginInvoke((Action)button.PerformClick);
+            var checkBox = button as Forms.CheckBox;
+            if (checkBox != null)
+            {
+                OnUi(() => checkBox.Checked = !checkBox.Checked);
+            }
+            else
+            {
+                _ui.BeginInvoke((Action)((Forms.Button)button).PerformClick);
+            }
         }
 
         /// <summary>
@@ -474,8 +482,8 @@ namespace Tests
             var results = new bool[2];
             OnUi(() =>
             {
-                results[0] = ((SharedAddin.Monitors.IMonitorValidator)Activator.CreateInstance(validator, monitors.OutboxMonitors, monitors.SentItemMonitors)).ValidConfiguration();
-                results[1] = ((SharedAddin.Monitors.IMonitorValidator)Activator.CreateInstance(validator, new SharedAddin.Monitors.OutboxMonitor[0], monitors.SentItemMonitors)).ValidConfiguration();
+                results[0] = ((SharedAddin.Monitors.IMonitorValidator)Activator.CreateInstance(validator, new object[] { monitors.OutboxMonitors, monitors.SentItemMonitors })).ValidConfiguration();
+                results[1] = ((SharedAddin.Monitors.IMonitorValidator)Activator.CreateInstance(validator, new object[] { new SharedAddin.Monitors.OutboxMonitor[0], monitors.SentItemMonitors })).ValidConfiguration();
             });
             return results;
         }

@@ -306,7 +306,10 @@ namespace Tests
             state.State = ADDIN_STATE.NONE;
             Assert.Equal(1, changes);
 
-            foreach (var flag in new[] { ADDIN_STATE.DISCONNECTED, ADDIN_STATE.NO_POLICY, ADDIN_STATE.VERSION_MISMATCH,
+            // Disconnected alone leaves the add-in enabled: its server-unavailable behaviour applies.
+            state.State = ADDIN_STATE.DISCONNECTED;
+            Assert.False(state.IsDisabled());
+            foreach (var flag in new[] { ADDIN_STATE.NO_POLICY, ADDIN_STATE.VERSION_MISMATCH, ADDIN_STATE.SERVICES_UNAVAILABLE,
                                          ADDIN_STATE.LICENSE_UNAVAILABLE, ADDIN_STATE.IMPROPER_INITIALIZATION })
             {
                 state.State = flag;

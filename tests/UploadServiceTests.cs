@@ -356,8 +356,16 @@ namespace Tests
             public string Folder { get; }
 
             public UploadServer(params string[] pAcceptedVersions)
+                : this(0, pAcceptedVersions)
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
+            }
+
+            /// <summary>
+            /// On pPort, or on a free port when it is 0.
+            /// </summary>
+            public UploadServer(int pPort, params string[] pAcceptedVersions)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, pPort);
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();

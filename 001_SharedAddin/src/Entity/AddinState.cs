@@ -201,13 +201,12 @@ namespace SharedAddin.Entity
         }
 
         /// <summary>
-        /// Any one of these flags disables the add-in.
+        /// Any one of the DISABLED flags disables the add-in. Disconnected alone does not: mail
+        /// sent while the server cannot be reached follows the server-unavailable behaviour.
         /// </summary>
         public bool IsDisabled()
         {
-            return (State & (ADDIN_STATE.DISCONNECTED | ADDIN_STATE.NO_POLICY | 
-                             ADDIN_STATE.IMPROPER_INITIALIZATION | ADDIN_STATE.LICENSE_UNAVAILABLE | 
-                             ADDIN_STATE.VERSION_MISMATCH)) > ADDIN_STATE.NONE;
+            return (State & ADDIN_STATE.DISABLED) > ADDIN_STATE.NONE;
         }
     
         public bool VersionMismatch()
