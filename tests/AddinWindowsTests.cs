@@ -466,9 +466,11 @@ namespace Tests
                 Email = new Email(_inspector.Mail);
                 _sendOptions = ((CommandBarList)_inspector.CommandBars).Bars.Where(b => !b.BuiltIn)
                     .SelectMany(b => b.ControlList.Items).OfType<ButtonControl>().Single(c => c.Caption == "Send Options");
-                Assert.False(_sendOptions.Enabled);
+                // Without a licence, as the running program is, the add-in disables the button.
+                _state = AddinState.Instance.State | ADDIN_STATE.LICENSE_UNAVAILABLE;
+                AddinState.Instance.State = _state;
+                WaitUntil(() => !_sendOptions.Enabled, "the add-in without a licence to disable Send Options");
 
-                _state = AddinState.Instance.State;
                 AddinState.Instance.State = ADDIN_STATE.NONE;
                 WaitUntil(() => _sendOptions.Enabled, "the add-in to reconnect and enable Send Options");
             }

@@ -23,6 +23,8 @@ namespace Tests
     /// Tests of the add-in's jobs as its host loads it: each start installs the add-in's build
     /// folder (with the test assembly and the Outlook stand-in's loader) in a folder of the test's
     /// own and starts it in an application domain of its own, against an upload server stand-in.
+    /// They run in the running add-in's collection, one at a time with the other tests that start
+    /// Windows Forms in this process: Mono's Windows Forms starting in two domains at once crashes it.
     /// </summary>
     public abstract class HostedAddinTests : IDisposable
     {
@@ -280,10 +282,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// The test's own call behind the licence check: until the add-in is connected and has a
-        /// policy, one ping (connect answers that no licence is available; the policy follows),
-        /// then the licence flag cleared. The add-in pings again before each package it creates,
-        /// so a test calls this before each send.
+        /// The test's own call behind the licence check: until the add-in is connected and has
+        /// merged the server's policy with the user's, one ping (connect answers that no licence is
+        /// available; the policy follows), then the licence flag cleared. The add-in pings again
+        /// before each package it creates, so a test calls this before each send.
         /// </summary>
         public void BehindLicenceCheck()
         {
@@ -291,7 +293,8 @@ namespace Tests
             if ((state.State & (ADDIN_STATE.DISCONNECTED | ADDIN_STATE.NO_POLICY)) != ADDIN_STATE.NONE)
             {
                 state.PingServer();
-                Until(() => (state.State & (ADDIN_STATE.DISCONNECTED | ADDIN_STATE.NO_POLICY)) == ADDIN_STATE.NONE, "the connection and the policy");
+                Until(() => (state.State & (ADDIN_STATE.DISCONNECTED | ADDIN_STATE.NO_POLICY)) == ADDIN_STATE.NONE && ClientPolicy.Instance.PolicyApplied,
+                    "the connection and the policy");
             }
             state.State &= ~ADDIN_STATE.LICENSE_UNAVAILABLE;
         }

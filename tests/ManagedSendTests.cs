@@ -12,6 +12,7 @@ namespace Tests
     /// recipients at once or for each on their own (the sent item then rewritten), as the server's
     /// policy, merged with the user's, decides.
     /// </summary>
+    [Collection(AddinCollection.Name)]
     public sealed class ManagedSendTests : HostedAddinTests
     {
         [Theory]

@@ -10,6 +10,7 @@ namespace Tests
     /// the 2003 and the 2010 add-in start it: Outlook quits while a file is part-way to the upload
     /// server stand-in, and the add-in takes the package up again when Outlook starts.
     /// </summary>
+    [Collection(AddinCollection.Name)]
     public sealed class RecoveryTests : HostedAddinTests
     {
         private const int FILE_SIZE = 120 * SEGMENT_SIZE;

@@ -11,6 +11,7 @@ namespace Tests
     /// says for a server that cannot be reached (keep the mail queued, send it as it is, or ask the
     /// user), and its check of the folder monitors at start (MonitorValidator).
     /// </summary>
+    [Collection(AddinCollection.Name)]
     public sealed class ServerUnavailableTests : HostedAddinTests
     {
         /// <summary>
