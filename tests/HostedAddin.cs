@@ -517,7 +517,12 @@ namespace Tests
 
         private void OnUi(Action pAction)
         {
-            _ui.Invoke(pAction);
+            IAsyncResult call = _ui.BeginInvoke(pAction);
+            if (!call.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(1)))
+            {
+                throw new TimeoutException("Outlook's UI thread did not answer within a minute");
+            }
+            _ui.EndInvoke(call);
         }
 
         private static void Until(Func<bool> pCondition, string pWhat)

@@ -22,23 +22,25 @@ namespace Tests
         public void ServerStopped_Queue_KeepsTheMailUntilTheServerIsBack()
         {
             string file = NewFile("report.pdf", SEGMENT_SIZE);
-            var server = new UploadServiceTests.UploadServer("8.0");
-            int port = server.Port;
-            Host host = Start(14, server);
-            host.Addin.BehindLicenceCheck();
-            server.Dispose();
 
-            host.Addin.Send("bob@example.org", "Report", file);
-            host.ExpectLog(" was pinged and received response Communication error");
-            Assert.Equal("Report", host.Addin.Folder(OlDefaultFolders.olFolderOutbox).Single().Subject);
-            Assert.Empty(host.Addin.Deliveries());
-
-            using (server = new UploadServiceTests.UploadServer(port, "8.0"))
+            using (var stopped = new UploadServiceTests.UploadServer("8.0"))
             {
+                Host host = Start(14, stopped);
                 host.Addin.BehindLicenceCheck();
-                Mail sent = host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Report");
-                Assert.Contains(">report.pdf</a>", sent.Body);
-                Assert.Equal(new[] { Digest(file) }, Stored(server).Select(Digest));
+                stopped.Dispose();
+
+                host.Addin.Send("bob@example.org", "Report", file);
+                host.ExpectLog(" was pinged and received response Communication error");
+                Assert.Equal("Report", host.Addin.Folder(OlDefaultFolders.olFolderOutbox).Single().Subject);
+                Assert.Empty(host.Addin.Deliveries());
+
+                using (var server = new UploadServiceTests.UploadServer(stopped.Port, "8.0"))
+                {
+                    host.Addin.BehindLicenceCheck();
+                    Mail sent = host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Report");
+                    Assert.Contains(">report.pdf</a>", sent.Body);
+                    Assert.Equal(new[] { Digest(file) }, Stored(server).Select(Digest));
+                }
             }
         }
 
@@ -50,24 +52,27 @@ namespace Tests
         public void ServerStopped_Prompt_AsksTheUser_WhoSendsTheMailAsItIs()
         {
             string file = NewFile("report.pdf", SEGMENT_SIZE);
-            var server = new UploadServiceTests.UploadServer("8.0");
-            File.WriteAllText(Path.Combine(server.Folder, "policy.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "policy.xml"))
-                .Replace("<whenDisconnected>Queue<", "<whenDisconnected>Unset<"));
-            Host host = Start(14, server);
-            host.Addin.BehindLicenceCheck();
-            server.Dispose();
 
-            host.Addin.Send("bob@example.org", "Report", file);
-            host.Addin.Press("Do not ask me again");
-            Assert.Contains("text The upload server cannot be reached. Do you want to keep the message in the Outbox until it can be sent with links? " +
-                            "Choose No to send it now with its attachments.", host.Addin.Windows());
-            host.Addin.Press("No");
-            Assert.Equal("report.pdf", host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Report").Attachments.Single().Key);
-            Assert.Contains("merged unavailable=SEND", host.Addin.Policy());
+            using (var server = new UploadServiceTests.UploadServer("8.0"))
+            {
+                File.WriteAllText(Path.Combine(server.Folder, "policy.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "policy.xml"))
+                    .Replace("<whenDisconnected>Queue<", "<whenDisconnected>Unset<"));
+                Host host = Start(14, server);
+                host.Addin.BehindLicenceCheck();
+                server.Dispose();
 
-            host.Addin.Send("bob@example.org", "Again", file);
-            Assert.Equal("report.pdf", host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Again").Attachments.Single().Key);
-            Assert.DoesNotContain("window Server unavailable", host.Addin.Windows());
+                host.Addin.Send("bob@example.org", "Report", file);
+                host.Addin.Press("Do not ask me again");
+                Assert.Contains("text The upload server cannot be reached. Do you want to keep the message in the Outbox until it can be sent with links? " +
+                                "Choose No to send it now with its attachments.", host.Addin.Windows());
+                host.Addin.Press("No");
+                Assert.Equal("report.pdf", host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Report").Attachments.Single().Key);
+                Assert.Contains("merged unavailable=SEND", host.Addin.Policy());
+
+                host.Addin.Send("bob@example.org", "Again", file);
+                Assert.Equal("report.pdf", host.WaitForMail(OlDefaultFolders.olFolderSentMail, "Again").Attachments.Single().Key);
+                Assert.DoesNotContain("window Server unavailable", host.Addin.Windows());
+            }
         }
 
         [Fact]

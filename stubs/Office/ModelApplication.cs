@@ -56,7 +56,14 @@ namespace OfficeStandIn
             _uiThread = new Control();
             _uiThread.CreateControl();
             _inspectors = new InspectorList(this);
-            var saved = File.Exists(StorePath) ? (SavedStore)new BinaryFormatter().Deserialize(new MemoryStream(File.ReadAllBytes(StorePath))) : null;
+            SavedStore saved = null;
+            if (File.Exists(StorePath))
+            {
+                using (var stream = File.OpenRead(StorePath))
+                {
+                    saved = (SavedStore)new BinaryFormatter().Deserialize(stream);
+                }
+            }
             var store = new MailStore(this, saved == null ? null : saved.StoreID);
             Account = new MailAccount(this, pAccountType, pUserName, pSmtpAddress, store);
             _session = new Session(this);

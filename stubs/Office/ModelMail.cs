@@ -248,17 +248,30 @@ namespace OfficeStandIn
             }
         }
 
+        /// <summary>
+        /// The item as the store file keeps it (see OutlookApplication.Exit), and back.
+        /// </summary>
         internal SavedItem ToSaved(OlDefaultFolders pFolder)
         {
             return new SavedItem
             {
-                Folder = pFolder, EntryID = EntryID, Subject = _subject, Body = _body, HtmlBody = _htmlBody, BodyFormat = _bodyFormat,
-                DeferredDeliveryTime = DeferredDeliveryTime, DeleteAfterSubmit = DeleteAfterSubmit, Submitted = Submitted, Sent = Sent,
+                Folder = pFolder,
+                EntryID = EntryID,
+                Subject = _subject,
+                Body = _body,
+                HtmlBody = _htmlBody,
+                BodyFormat = _bodyFormat,
+                DeferredDeliveryTime = DeferredDeliveryTime,
+                DeleteAfterSubmit = DeleteAfterSubmit,
+                Submitted = Submitted,
+                Sent = Sent,
                 Properties = NamedProperties.Copy(),
                 Recipients = _recipients.ConvertAll(pRecipient => new KeyValuePair<string, int>(pRecipient.Name, pRecipient.Type)),
                 Attachments = _attachments.ConvertAll(pAttachment => new SavedAttachment
                 {
-                    Path = pAttachment.StoredPath, DisplayName = pAttachment.DisplayName, Properties = pAttachment.Properties.Copy()
+                    Path = pAttachment.StoredPath,
+                    DisplayName = pAttachment.DisplayName,
+                    Properties = pAttachment.Properties.Copy()
                 })
             };
         }
@@ -267,8 +280,15 @@ namespace OfficeStandIn
         {
             var mail = new Mail(pApplication)
             {
-                EntryID = pItem.EntryID, _subject = pItem.Subject, _body = pItem.Body, _htmlBody = pItem.HtmlBody, _bodyFormat = pItem.BodyFormat,
-                DeferredDeliveryTime = pItem.DeferredDeliveryTime, DeleteAfterSubmit = pItem.DeleteAfterSubmit, Submitted = pItem.Submitted, Sent = pItem.Sent
+                EntryID = pItem.EntryID,
+                _subject = pItem.Subject,
+                _body = pItem.Body,
+                _htmlBody = pItem.HtmlBody,
+                _bodyFormat = pItem.BodyFormat,
+                DeferredDeliveryTime = pItem.DeferredDeliveryTime,
+                DeleteAfterSubmit = pItem.DeleteAfterSubmit,
+                Submitted = pItem.Submitted,
+                Sent = pItem.Sent
             };
             mail.NamedProperties.CopyFrom(pItem.Properties);
             foreach (var recipient in pItem.Recipients)
