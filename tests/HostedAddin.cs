@@ -227,6 +227,8 @@ namespace Tests
                 key.SetValue("FileStorePath", Path.Combine(pFolder, "workspace"));
                 key.SetValue("ChunkSize", pSegmentSize, RegistryValueKind.DWord);
                 key.SetValue("CommunicationTimeout", "00:00:20");
+                // Mono's registry forgets unsaved values of a key once it is closed.
+                key.Flush();
             }
 
             Exception error = null;
