@@ -29,7 +29,6 @@ namespace Tests
     public abstract class HostedAddinTests : IDisposable
     {
         protected const int SEGMENT_SIZE = 16384;
-        private static readonly TimeSpan Wait = TimeSpan.FromMinutes(2);
         private static readonly string Build = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         private static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(Build));
         private static readonly string Root = Path.GetFullPath(Path.Combine(Build, "..", "..", "..", ".."));
@@ -61,14 +60,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// Polls every 20 ms; fails after two minutes.
+        /// Polls every 20 ms; fails after pMinutes, two unless told.
         /// </summary>
-        protected static void Until(Func<bool> pCondition, string pWhat)
+        protected static void Until(Func<bool> pCondition, string pWhat, int pMinutes = 2)
         {
-            DateTime deadline = DateTime.UtcNow + Wait;
+            DateTime deadline = DateTime.UtcNow + TimeSpan.FromMinutes(pMinutes);
             while (!pCondition())
             {
-                Assert.True(DateTime.UtcNow < deadline, "waited two minutes for " + pWhat);
+                Assert.True(DateTime.UtcNow < deadline, "waited " + pMinutes + " minutes for " + pWhat);
                 Thread.Sleep(20);
             }
         }
@@ -211,8 +210,8 @@ namespace Tests
 
         /// <summary>
         /// Gives the add-in its registry settings (the upload server, the segment size, the log and
-        /// workspace folders below pFolder), then starts Outlook and the add-in. The ping timer is
-        /// stopped before its first tick, a second away, so the add-in pings only when it sends.
+        /// workspace folders below pFolder), then starts Outlook and the add-in. The ping timer's
+        /// first tick is put off for good, so the add-in pings only when it sends.
         /// </summary>
         public void Start(int pVersion, string pAddinPath, string pFolder, int pPort, int pSegmentSize)
         {
@@ -261,9 +260,11 @@ namespace Tests
                         _ribbon = new RibbonHost(_loader.Ribbon, delegate { });
                         _ribbon.Load("Microsoft.Outlook.Explorer");
                     }
-                    _loader.Start();
+                    // The ping timer's first tick (then one every 30 seconds while the licence
+                    // is refused) would set the licence flag again behind the test's back.
                     ((System.Timers.Timer)typeof(AddinState).GetField("_serverPingTimer", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .GetValue(AddinState.Instance)).Stop();
+                        .GetValue(AddinState.Instance)).Interval = int.MaxValue;
+                    _loader.Start();
                 }
                 catch (Exception e)
                 {
@@ -391,8 +392,12 @@ namespace Tests
             OnUi(() =>
             {
                 AddinSettings.Instance.ReceiveDownloadNotifications = pReceiveDownloadNotifications;
-                ClientPolicy.Instance.Settings.ServerUnavailableBehavior = pServerUnavailable;
-                ClientPolicy.Instance.Serialize();
+                // Under the lock that a merge of the server's policy holds.
+                lock (ClientPolicy.Instance)
+                {
+                    ClientPolicy.Instance.Settings.ServerUnavailableBehavior = pServerUnavailable;
+                    ClientPolicy.Instance.Serialize();
+                }
                 AddinSettings.Instance.SaveAllSettings();
             });
         }

@@ -16,17 +16,29 @@ namespace Tests
         private const int FILE_SIZE = 120 * SEGMENT_SIZE;
 
         /// <summary>
-        /// Sends a mail with one large file and quits Outlook once the server holds a few segments.
+        /// Sends a mail with one large file and quits Outlook once the server holds a few segments,
+        /// the first among them (two workers send segments, so a later one may arrive first).
         /// </summary>
         private Host SendAndQuitPartWay(int pVersion, UploadServiceTests.UploadServer pServer, string pFile)
         {
+            byte[] first = File.ReadAllBytes(pFile).Take(SEGMENT_SIZE).ToArray();
             Host host = Start(pVersion, pServer);
             host.Addin.BehindLicenceCheck();
             host.Addin.Send("bob@example.org", "Archive", pFile);
-            Until(() => Stored(pServer).Any(f => new FileInfo(f).Length > 2 * SEGMENT_SIZE), "a few segments on the server");
+            Until(() => Stored(pServer).Any(f => new FileInfo(f).Length > 2 * SEGMENT_SIZE && Head(f).SequenceEqual(first)), "a few segments on the server");
             host.Quit();
             Assert.InRange(new FileInfo(Stored(pServer).Single()).Length, 1, FILE_SIZE - 1);
             return host;
+        }
+
+        private static byte[] Head(string pPath)
+        {
+            var head = new byte[SEGMENT_SIZE];
+            using (var stream = new FileStream(pPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Read(head, 0, head.Length);
+            }
+            return head;
         }
 
         [Theory]
@@ -87,7 +99,8 @@ namespace Tests
                 host = Start(14, newServer, host);
                 host.Addin.BehindLicenceCheck();
                 host.Addin.ClickRibbon("btnStatus");
-                Until(() => host.Addin.Windows().Contains("button Recover Message"), "the package unrecoverable");
+                // Recovery tries the package every 15 seconds, five times.
+                Until(() => host.Addin.Windows().Contains("button Recover Message"), "the package unrecoverable", 3);
                 Assert.Equal(5, host.Log().Count(l => l.Contains(" not uploaded, result Unknown package, ")));
                 host.Addin.Press("Recover Message");
                 host.Addin.Press("OK");

@@ -68,7 +68,19 @@ namespace UploadServer
                     return;
                 }
 
-                ThreadPool.QueueUserWorkItem(pContext => Answer((HttpListenerContext)pContext), context);
+                ThreadPool.QueueUserWorkItem(pContext =>
+                {
+                    try
+                    {
+                        Answer((HttpListenerContext)pContext);
+                    }
+                    catch (Exception e)
+                    {
+                        // A client that drops its connection mid-request (an aborted upload) leaves
+                        // no answer to write; the server goes on with the others.
+                        Console.Error.WriteLine(e.Message);
+                    }
+                }, context);
             }
         }
 
