@@ -25,7 +25,7 @@ namespace Tests
         public const string Outlook2010 = "The 2010 add-in in Outlook";
 
         protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
-        private static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
+        internal static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
         private static readonly string Build = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         private static readonly string Configuration = Path.GetFileName(Path.GetDirectoryName(Build));
         private static readonly string Root = Path.GetFullPath(Path.Combine(Build, "..", "..", "..", ".."));

@@ -121,7 +121,10 @@ namespace Tests
                 if (!Directory.Exists(Install))
                 {
                     Directory.CreateDirectory(Install);
+                    // Not the files the add-in keeps beside itself, which the tests of the add-in in
+                    // the Outlook stand-in write into the build folder meanwhile.
                     foreach (var file in Directory.GetFiles(Path.Combine(Root, part, "bin", Configuration, "net48"))
+                                         .Where(f => !AddinInOutlookTests.AddinFiles.Contains(Path.GetFileName(f)))
                                          .Concat(new[] { "Tests.dll", "OutlookHost.exe" }.Select(f => Path.Combine(Build, f))))
                     {
                         File.Copy(file, Path.Combine(Install, Path.GetFileName(file)));

@@ -21,7 +21,7 @@ namespace Tests
         /// </summary>
         private Host SendAndQuitPartWay(int pVersion, UploadServiceTests.UploadServer pServer, string pFile)
         {
-            byte[] first = File.ReadAllBytes(pFile).Take(SEGMENT_SIZE).ToArray();
+            byte[] first = Head(pFile);
             Host host = Start(pVersion, pServer);
             host.Addin.BehindLicenceCheck();
             host.Addin.Send("bob@example.org", "Archive", pFile);
@@ -95,13 +95,15 @@ namespace Tests
             using (var newServer = new UploadServiceTests.UploadServer("8.0"))
             {
                 Host host = SendAndQuitPartWay(14, server, file);
+                // A segment request cut off by the quit may already count as a fault.
+                int faults = int.Parse(System.Xml.Linq.XDocument.Load(Path.Combine(host.Packages.Single(), "Package.xml")).Root.Element("FaultCount").Value);
 
                 host = Start(14, newServer, host);
                 host.Addin.BehindLicenceCheck();
                 host.Addin.ClickRibbon("btnStatus");
                 // Recovery tries the package every 15 seconds, five times.
                 Until(() => host.Addin.Windows().Contains("button Recover Message"), "the package unrecoverable", 3);
-                Assert.Equal(5, host.Log().Count(l => l.Contains(" not uploaded, result Unknown package, ")));
+                Assert.Equal(5 - faults, host.Log().Count(l => l.Contains(" not uploaded, result Unknown package, ")));
                 host.Addin.Press("Recover Message");
                 host.Addin.Press("OK");
 

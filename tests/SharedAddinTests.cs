@@ -244,51 +244,61 @@ namespace Tests
         public void CriteriaChecker_ManagesByUsagePolicy_AndAlwaysManagesInvitations()
         {
             Email email = _addin.NewEmail();
-            PolicySettings policy = ClientPolicy.Instance.Settings;
+            // Under the lock that a merge of the server's policy takes, so a merge left running
+            // by an earlier test does not replace the settings this test sets.
+            lock (ClientPolicy.Instance)
+            {
+                PolicySettings policy = ClientPolicy.Instance.Settings;
 
-            policy.UsageRequired = USAGE_REQUIRED.AlWAYS;
-            Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
-            Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(0)));
+                policy.UsageRequired = USAGE_REQUIRED.AlWAYS;
+                Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
+                Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(0)));
 
-            policy.UsageRequired = USAGE_REQUIRED.DONT_REQUIRE;
-            Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
+                policy.UsageRequired = USAGE_REQUIRED.DONT_REQUIRE;
+                Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
 
-            Package invitation = NewPackage(0);
-            invitation.Settings.AccountInvitation = true;
-            Assert.True(CriteriaChecker.MeetsCriteria(email, invitation));
+                Package invitation = NewPackage(0);
+                invitation.Settings.AccountInvitation = true;
+                Assert.True(CriteriaChecker.MeetsCriteria(email, invitation));
+            }
         }
 
         [Fact]
         public void CriteriaChecker_BasedOnPolicy_AnyEnabledLimitReachedManagesTheMessage()
         {
             Email email = _addin.NewEmail();
-            PolicySettings policy = ClientPolicy.Instance.Settings;
-            policy.UsageRequired = USAGE_REQUIRED.BASED_ON_POLICY;
-            policy.NumberOfAttachmentsEnabled = false;
-            policy.FileTypeEnabled = false;
-            policy.TotalFileSizeEnabled = true;
-            policy.TotalFileSize = 1;
-            policy.TotalFileSizeUnit = FILE_SIZE_UNIT.MB;
-            Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(MB, "a.txt")));
-            Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(MB - 1, "a.txt")));
+            // Under the lock that a merge of the server's policy takes, so a merge left running
+            // by an earlier test does not replace the settings this test sets.
+            lock (ClientPolicy.Instance)
+            {
+                PolicySettings policy = ClientPolicy.Instance.Settings;
+                policy.UsageRequired = USAGE_REQUIRED.BASED_ON_POLICY;
+                policy.NumberOfAttachmentsEnabled = false;
+                policy.FileTypeEnabled = false;
+                policy.TotalFileSizeEnabled = true;
+                policy.TotalFileSize = 1;
+                policy.TotalFileSizeUnit = FILE_SIZE_UNIT.MB;
+                Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(MB, "a.txt")));
+                Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(MB - 1, "a.txt")));
 
-            policy.TotalFileSizeEnabled = false;
-            policy.NumberOfAttachmentsEnabled = true;
-            policy.NumberOfAttachments = 2;
-            Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt", "b.txt")));
-            Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
+                policy.TotalFileSizeEnabled = false;
+                policy.NumberOfAttachmentsEnabled = true;
+                policy.NumberOfAttachments = 2;
+                Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt", "b.txt")));
+                Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
 
-            policy.NumberOfAttachmentsEnabled = false;
-            policy.FileTypeEnabled = true;
-            policy.FileTypes = new[] { "pdf" };
-            Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt", "Report.PDF")));
-            Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
+                policy.NumberOfAttachmentsEnabled = false;
+                policy.FileTypeEnabled = true;
+                policy.FileTypes = new[] { "pdf" };
+                Assert.True(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt", "Report.PDF")));
+                Assert.False(CriteriaChecker.MeetsCriteria(email, NewPackage(10, "a.txt")));
 
-            // A managed message asked to carry the reply link when managed becomes a reply invitation.
-            Package package = NewPackage(10, "Report.pdf");
-            package.Settings.ReplyLinkIncluded = REPLY_LINK_INCLUDED.WHEN_MANAGED;
-            Assert.True(CriteriaChecker.MeetsCriteria(email, package));
-            Assert.True(package.Settings.ReplyInvitation);
+                // A managed message asked to carry the reply link when managed becomes a reply invitation.
+                Package package = NewPackage(10, "Report.pdf");
+                package.Settings.ReplyLinkIncluded = REPLY_LINK_INCLUDED.WHEN_MANAGED;
+                Assert.True(CriteriaChecker.MeetsCriteria(email, package));
+                Assert.True(package.Settings.ReplyInvitation);
+            }
         }
 
         [Fact]
