@@ -87,6 +87,10 @@ namespace UploadServer
         private void Answer(HttpListenerContext pContext)
         {
             HttpListenerResponse response = pContext.Response;
+            // Each connection closes after its answer: Mono's listener drops a kept-alive
+            // connection after 15 idle seconds, the add-in's recovery interval, and a request sent
+            // on it just then is reset.
+            response.KeepAlive = false;
 
             try
             {
