@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Microsoft.Office.Interop.Outlook;
@@ -360,6 +361,41 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The server's policy changes while Send Options is open: the fetch that finds it shows the
+        /// administrator's notice and closes the window, and meanwhile the UI thread still takes the
+        /// user's policy, as its readers there do (the inspectors' update after a state change).
+        /// </summary>
+        [Fact]
+        public void SendOptions_APolicyChangeWhileOpen_ShowsTheAdministratorsNotice_AndClosesTheWindow()
+        {
+            using (var window = new MailWindow(_addin, OlBodyFormat.olFormatHTML))
+            {
+                Forms.Form form = window.Click();
+                lock (ServerPolicy.Instance)
+                {
+                    ServerPolicy.Instance.Settings.ReplyLinkEnforced = !ServerPolicy.Instance.Settings.ReplyLinkEnforced;
+                }
+                var fetch = new Thread(ServerPolicy.Instance.GetPolicyFromServer) { IsBackground = true };
+                fetch.Start();
+                Forms.Form notice = null;
+                WaitUntil(() => (notice = window.OpenForm()) != form, "the administrator's notice");
+
+                string text = null;
+                _addin.OnUi(() =>
+                {
+                    lock (ClientPolicy.Instance)
+                    {
+                        text = (string)notice.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(notice);
+                    }
+                    notice.Controls.OfType<Forms.Button>().Single().PerformClick();
+                });
+                Assert.Equal("Your administrator has changed the policy. The options window closes now; open it again to see the new settings.", text);
+                Assert.True(fetch.Join(Wait));
+                WaitUntil(() => window.OpenForm() == null, "Send Options to close");
+            }
+        }
+
         [Fact]
         public void SendOptions_ForARichTextMail_ShowsTheFormatNoticeWithItsHelpPage()
         {
@@ -468,11 +504,33 @@ namespace Tests
                     .SelectMany(b => b.ControlList.Items).OfType<ButtonControl>().Single(c => c.Caption == "Send Options");
                 // Without a licence, as the running program is, the add-in disables the button.
                 _state = AddinState.Instance.State | ADDIN_STATE.LICENSE_UNAVAILABLE;
-                AddinState.Instance.State = _state;
-                WaitUntil(() => !_sendOptions.Enabled, "the add-in without a licence to disable Send Options");
+                ChangeState(_state);
+                Assert.False(_sendOptions.Enabled);
 
-                AddinState.Instance.State = ADDIN_STATE.NONE;
-                WaitUntil(() => _sendOptions.Enabled, "the add-in to reconnect and enable Send Options");
+                ChangeState(ADDIN_STATE.NONE);
+                Assert.True(_sendOptions.Enabled);
+            }
+
+            /// <summary>
+            /// Sets the add-in's state and runs the add-in's own handler of the change, waiting for
+            /// it, so that its reconnect, policy fetch and button update are done on return and
+            /// none is left to come later; meanwhile its handler is off, so that the changes the
+            /// handler makes start no others.
+            /// </summary>
+            private void ChangeState(ADDIN_STATE pState)
+            {
+                object handler = ComposeWindowTests.StateChangedField.GetValue(AddinState.Instance);
+                ComposeWindowTests.StateChangedField.SetValue(AddinState.Instance, null);
+                try
+                {
+                    AddinState.Instance.State = pState;
+                    Task handled = Task.Run(() => typeof(Addin).GetMethod("AddinStateChangedAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_addin.Addin, null));
+                    Assert.True(handled.Wait(Wait), "the add-in's handler of its state did not end within a minute");
+                }
+                finally
+                {
+                    ComposeWindowTests.StateChangedField.SetValue(AddinState.Instance, handler);
+                }
             }
 
             /// <summary>
@@ -499,8 +557,8 @@ namespace Tests
             /// </summary>
             public void Dispose()
             {
-                AddinState.Instance.State = _state | ADDIN_STATE.DISCONNECTED;
-                WaitUntil(() => !_sendOptions.Enabled, "the add-in to take its state back");
+                ChangeState(_state | ADDIN_STATE.DISCONNECTED);
+                Assert.False(_sendOptions.Enabled);
                 AddinSettings settings = AddinSettings.Instance;
                 _addin.OnUi(() =>
                 {

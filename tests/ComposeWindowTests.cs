@@ -34,7 +34,7 @@ namespace Tests
     public sealed class ComposeWindowTests : IDisposable
     {
         private const string COMPOSE = "Microsoft.Outlook.Mail.Compose";
-        private static readonly FieldInfo StateChangedField = typeof(AddinState).GetField("StateChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+        internal static readonly FieldInfo StateChangedField = typeof(AddinState).GetField("StateChanged", BindingFlags.NonPublic | BindingFlags.Instance);
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
         private readonly AddinFixture _addin;
         private readonly object _stateChanged;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
@@ -64,6 +65,7 @@ namespace Tests
                     Forms.Application.Run();
                 }
             });
+            _uiThread.IsBackground = true;
             _uiThread.SetApartmentState(ApartmentState.STA);
             _uiThread.Start();
             Assert.True(started.WaitOne(TimeSpan.FromMinutes(1)), "the add-in did not start within a minute");
@@ -76,11 +78,30 @@ namespace Tests
         public Addin Addin { get; private set; }
 
         /// <summary>
-        /// Runs pAction on the add-in's UI thread, as its own code does through SyncContext.
+        /// Runs pAction on the add-in's UI thread, as its own code does through SyncContext, and
+        /// waits a minute at most for it.
         /// </summary>
         public void OnUi(Action pAction)
         {
-            Addin.SyncContext.Send(_ => pAction(), null);
+            Exception error = null;
+            var done = new ManualResetEvent(false);
+            Addin.SyncContext.Post(_ =>
+            {
+                try
+                {
+                    pAction();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                done.Set();
+            }, null);
+            Assert.True(done.WaitOne(TimeSpan.FromMinutes(1)), "the add-in's UI thread did not answer within a minute");
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
         }
 
         public Email NewEmail()

@@ -115,8 +115,8 @@ namespace SharedAddin.Settings
             lock (this)
             {
                 SuperimposePolicies();
-                NotifyPolicyChanged();
             }
+            NotifyPolicyChanged();
         }
 
         private void _serverPolicy_PolicyChanged(object sender, EventArgs e)
@@ -125,8 +125,8 @@ namespace SharedAddin.Settings
             lock (this)
             {
                 SuperimposePolicies(); 
-                NotifyPolicyChanged();
             }
+            NotifyPolicyChanged();
         }
 
         #endregion
