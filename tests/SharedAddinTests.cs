@@ -27,7 +27,6 @@ namespace Tests
     /// </summary>
     public sealed class AddinFixture : IDisposable
     {
-        private static readonly string[] AddinFiles = { "user.policy", "cached.policy", "send.options", "settings.config" };
         private static readonly string[] RegistryValues = { "FileStorePath", "CommunicationTimeout", "LoginType", "PolicyDigest" };
         private readonly Thread _uiThread;
 
@@ -126,7 +125,7 @@ namespace Tests
 
         private static void DeleteAddinFiles()
         {
-            foreach (var file in AddinFiles)
+            foreach (var file in AddinInOutlookTests.AddinFiles)
             {
                 File.Delete(Path.Combine(SharedAddin.Assembly.AssemblyPath, file));
             }
