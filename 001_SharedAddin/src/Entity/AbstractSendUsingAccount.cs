@@ -93,11 +93,15 @@ namespace SharedAddin.Entity
             {
                 if (rdoStoreWrapper != null)
                 {
-                    using (var rdoAccountWrapper = rdoStoreWrapper.Resource.StoreAccount.WithComCleanup())
+                    var rdoAccount = rdoStoreWrapper.Resource.StoreAccount;
+                    if (rdoAccount != null)
                     {
-                        // pDisplayName keeps the caller's value unless the store has an account,
-                        // so callers should pass in their fallback name.
-                        pDisplayName = rdoAccountWrapper.Resource.Name;
+                        using (var rdoAccountWrapper = rdoAccount.WithComCleanup())
+                        {
+                            // pDisplayName keeps the caller's value unless the store has an account,
+                            // so callers should pass in their fallback name.
+                            pDisplayName = rdoAccountWrapper.Resource.Name;
+                        }
                     }
                 }
             }
