@@ -60,17 +60,22 @@ namespace SharedAddin.Entity
 
         private void _exchangeConnectionStateTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            bool bConnected = IsPrimaryAccountConnectedToExchange();
-
-            if (_connectedToExchange != bConnected)
+            try
             {
-                _connectedToExchange = bConnected;
-                OnStateChanged(EventArgs.Empty);
-            }
+                bool bConnected = IsPrimaryAccountConnectedToExchange();
 
-            // AutoReset is false, so the timer fires only once per start. Restarting it after the
-            // check prevents overlapping polls when a check runs longer than the interval.
-            _exchangeConnectionStateTimer.Start();
+                if (_connectedToExchange != bConnected)
+                {
+                    _connectedToExchange = bConnected;
+                    OnStateChanged(EventArgs.Empty);
+                }
+            }
+            finally
+            {
+                // AutoReset is false, so the timer fires only once per start. Restarting it after the
+                // check prevents overlapping polls when a check runs longer than the interval.
+                _exchangeConnectionStateTimer.Start();
+            }
         }
 
         #endregion
