@@ -8,14 +8,14 @@ using Microsoft.Office.Interop.Word;
 
 namespace OfficeStandIn
 {
-    public class WordDocument : Document, Application
+    public class WordDocument : Document, Window
     {
         internal WordDocument(string pText)
         {
             Selection = new WordSelection(pText.Replace("\r\n", "\r").Replace('\n', '\r'));
         }
 
-        public object Parent { get { return this; } }
+        public Window ActiveWindow { get { return this; } }
         public Selection Selection { get; private set; }
     }
 
@@ -39,6 +39,8 @@ namespace OfficeStandIn
             LanguageID = WdLanguageID.wdUndefined;
         }
 
+        public int Start { get { return _start; } }
+        public int End { get { return _end; } }
         public bool LanguageDetected { get; private set; }
         public WdLanguageID LanguageID { get; private set; }
 

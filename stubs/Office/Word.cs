@@ -5,14 +5,14 @@ using System.Collections;
 
 namespace Microsoft.Office.Interop.Word
 {
-    public interface Application
-    {
-        Selection Selection { get; }
-    }
-
     public interface Document
     {
-        object Parent { get; }
+        Window ActiveWindow { get; }
+    }
+
+    public interface Window
+    {
+        Selection Selection { get; }
     }
 
     public interface Range
@@ -31,6 +31,8 @@ namespace Microsoft.Office.Interop.Word
         int MoveEnd(ref object Unit, ref object Count);
         int MoveStart(ref object Unit, ref object Count);
         void SetRange(int Start, int End);
+        int Start { get; }
+        int End { get; }
         bool LanguageDetected { get; }
         WdLanguageID LanguageID { get; }
         Words Words { get; }

@@ -104,10 +104,11 @@ namespace SharedAddin.Entity
             // language.
             Dictionary<int, int> detectedLanguages = new Dictionary<int, int>();
 
-            // The document's Parent is cast to the Word application so its shared Selection can be
-            // moved; this moves the user's visible cursor in the editor.
-            var word = pDocument.Parent as Microsoft.Office.Interop.Word.Application;
-            Microsoft.Office.Interop.Word.Selection wordSelection = word.Selection;
+            // The selection of this document's own window is moved below and restored to the
+            // user's position afterwards.
+            Microsoft.Office.Interop.Word.Selection wordSelection = pDocument.ActiveWindow.Selection;
+            int originalStart = wordSelection.Start;
+            int originalEnd = wordSelection.End;
 
             object unitType = WdUnits.wdSentence;
             object unitCount = 1;
@@ -118,6 +119,8 @@ namespace SharedAddin.Entity
             // The selection slides through the body one sentence at a time: the end advances a
             // sentence, the range is scored, then the start advances a sentence. The loop stops
             // when MoveStart can no longer move, which is at the end of the document.
+            try
+            {
             do
             {
                 // extend the end one sentence at a time
@@ -159,6 +162,12 @@ namespace SharedAddin.Entity
                 }
             }
             while (wordSelection.MoveStart(ref unitType, ref unitCount) > 0);
+            }
+            finally
+            {
+                // put the user's caret and selection back where they were
+                wordSelection.SetRange(originalStart, originalEnd);
+            }
 
             // sort the languages by their count in descending order
             var sortedLanguages = detectedLanguages.Keys.OrderByDescending(k => detectedLanguages[k]);
