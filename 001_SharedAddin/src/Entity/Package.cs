@@ -127,7 +127,7 @@ namespace SharedAddin.Entity
                 pSettings.ManageEmbeddedAttachments = true;
 
                 // Now serialize the body into a string sutiable for hiding into the email
-                using (MemoryStream newStream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(secureBodyText)))
+                using (MemoryStream newStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(secureBodyText)))
                 {
                     string bodyFname = pEmail.FilesystemSafeSubjectText;
                     secureTempDirectory = pEmail.Attachments.AttachSecureSurrogate(bodyFname, newStream);
