@@ -348,7 +348,8 @@ namespace OfficeStandIn
         private readonly string _address;
 
         /// <summary>
-        /// pName is an SMTP address, "Display Name &lt;address&gt;", or the account's user name.
+        /// pName is an SMTP address, "Display Name &lt;address&gt;" (the name quoted or not), or the
+        /// account's user name.
         /// </summary>
         internal MailRecipient(OutlookApplication pApplication, Mail pMail, string pName)
         {
@@ -356,7 +357,7 @@ namespace OfficeStandIn
             _mail = pMail;
             Type = (int)OlMailRecipientType.olTo;
             Properties = new PropertyBag();
-            var match = Regex.Match(pName ?? string.Empty, @"^\s*(.*?)\s*<([^<>@\s]+@[^<>@\s]+)>\s*$");
+            var match = Regex.Match(pName ?? string.Empty, @"^\s*""?(.*?)""?\s*<([^<>@\s]+@[^<>@\s]+)>\s*$");
             if (match.Success)
             {
                 Name = match.Groups[1].Value.Length > 0 ? match.Groups[1].Value : match.Groups[2].Value;

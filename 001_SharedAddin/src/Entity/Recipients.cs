@@ -59,9 +59,9 @@ namespace SharedAddin.Entity
 
             using(var wrappedRecipientsList = _mailItem.Recipients.WithComCleanup())
             {
-                // If the display name does not resolve in the address book, the RFC 822 address is
-                // added instead, so the new recipient can still be addressed.
-                if (!this.Resolves(pRecipient.DisplayName))
+                // The stored RFC 822 address is added whenever there is one, or when the display name
+                // does not resolve in the address book, so the new recipient is the stored entry.
+                if (!string.IsNullOrEmpty(pRecipient.Rfc822Address) || !this.Resolves(pRecipient.DisplayName))
                 {
                     To = pRecipient.Rfc822Address;
                 }
