@@ -217,9 +217,9 @@ namespace SharedAddin.Entity
             // A null value leaves the placeholder in the template as it stands.
             if (pValue != null)
             {
-                // Replace already swaps every occurrence, so the loop normally runs once. If the
-                // value itself contains the placeholder, the loop never ends.
-                while (pTemplate.IndexOf(pVariable) >= 0)
+                // Replace already swaps every occurrence, so a single pass is enough. If the
+                // value itself contains the placeholder, that copy is left as it stands.
+                if (pTemplate.IndexOf(pVariable) >= 0)
                 {
                     pTemplate = pTemplate.Replace(pVariable, pValue);
                 }
