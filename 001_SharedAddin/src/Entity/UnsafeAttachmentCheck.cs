@@ -176,9 +176,10 @@ namespace SharedAddin.Entity
             using (var tempMailItem = ((MailItem) ((_Application) Addin.Application).CreateItem(OlItemType.olMailItem)).WithComCleanup())
             {
                 var tempPath = IOUtils.CreateTempFolder();
-                // The display name is used as the file name so the check below compares the exact
-                // name.
-                var filePath = Path.Combine(tempPath, pDisplayName);
+                // The file name part of the display name is used as the file name so the check below
+                // compares the exact name.
+                var fileName = Path.GetFileName(pDisplayName);
+                var filePath = Path.Combine(tempPath, fileName);
                 var unsafeAttachment = false;
 
                 AttachDummyFile(filePath, tempMailItem.Resource);
@@ -189,7 +190,7 @@ namespace SharedAddin.Entity
                     movedMailItem.Resource.Save();
                     #region Test file extension results
                     //If we cannot find the dummy file, then we know that Outlook decided the file was "unsafe" and removed it.
-                    if (!FileAttached(pDisplayName, movedMailItem.Resource))
+                    if (!FileAttached(fileName, movedMailItem.Resource))
                     {
                         // A missing dummy attachment is taken to mean the extension is blocked.
                         unsafeAttachment = true;
