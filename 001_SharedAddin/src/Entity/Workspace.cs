@@ -22,13 +22,13 @@ namespace SharedAddin.Entity
         private static volatile Workspace _instance;
         private static readonly object _padlock = new object(); // lock used by singleton. ***
         private string _workspaceRootPath;
-        private ArrayList _packageFolderList;
+        private ArrayList _packageFolderList = new ArrayList();
         #endregion
 
         #region Constructors
         /// <summary>
         /// The folder list is only built when the root folder exists or was created. If
-        /// CreateWorkspace returns false, _packageFolderList stays null.
+        /// CreateWorkspace returns false, _packageFolderList stays empty.
         /// </summary>
         private Workspace()
         {
@@ -211,9 +211,9 @@ namespace SharedAddin.Entity
             DirectoryInfo d;
             int colIndex;
 
-            if (GetPackageFolderIndex(pFolderName, out colIndex))
+            lock (_packageFolderList)
             {
-                lock (_packageFolderList)
+                if (GetPackageFolderIndex(pFolderName, out colIndex))
                 {
                     d = (DirectoryInfo)_packageFolderList[colIndex];
                     _packageFolderList.RemoveAt(colIndex);
