@@ -103,8 +103,9 @@ namespace SharedAddin.GUI.UserControls
                 return;
             }
 
-            foreach (Control control in flowLayoutPanel.Controls)
+            for (int i = flowLayoutPanel.Controls.Count - 1; i >= 0; i--)
             {
+                Control control = flowLayoutPanel.Controls[i];
                 if (control is PackageView)
                 {
                     PackageView packageView = control as PackageView;
