@@ -88,9 +88,15 @@ namespace SharedAddin.Monitors
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The timer restarts only after TimerElapsed returns, so polls never overlap. If
-            // TimerElapsed throws, Start is never reached and polling stops.
-            TimerElapsed();
-            _timer.Start();
+            // TimerElapsed throws, the timer is still restarted and polling continues.
+            try
+            {
+                TimerElapsed();
+            }
+            finally
+            {
+                _timer.Start();
+            }
         }
 
         /*
