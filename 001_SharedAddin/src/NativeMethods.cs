@@ -34,7 +34,7 @@ internal static class NativeMethods
     /// be at least nMaxCount characters.
     /// </summary>
     [DllImport("user32.dll", CharSet = CharSet.Auto, EntryPoint = "GetClassName", SetLastError = true)]
-    internal static extern int GetClassName([In] IntPtr hWnd, [In] System.Text.StringBuilder lpClassName, [In] int nMaxCount);
+    internal static extern int GetClassName([In] IntPtr hWnd, [Out] System.Text.StringBuilder lpClassName, [In] int nMaxCount);
     [DllImport("user32.dll", EntryPoint = "GetWindow", SetLastError = true)]
     internal static extern IntPtr GetWindow([In] IntPtr hWnd, [In] GET_WINDOW_CMD uCmd);
     /// <summary>
