@@ -93,19 +93,20 @@ namespace SharedAddin.Services
         {
             try
             {
-                // Only an active client is closed and nulled. A faulted client stays assigned, so
-                // Ensure will not replace it.
+                // Only an active client is closed and nulled. A faulted client stays assigned until
+                // Ensure aborts and replaces it.
                 if (Client != null && CommunicationStateActive(Client.State))
                 {
                     Client.Close();
-                    // If Close throws, Client keeps the old instance because this assignment is
-                    // skipped.
+                    // If Close throws, this assignment is skipped and the catch below aborts the
+                    // client instead.
                     Client = null;
                 }
             }
             catch (Exception e)
             {
                 Logger.Log.Error("Closing service client", e);
+                Abort();
             }
         }
 
@@ -141,6 +142,12 @@ namespace SharedAddin.Services
                     GetConnectionSettings(_testing);
                     Close();
                 }
+            }
+
+            //A faulted client cannot be reused, so it is aborted and replaced below.
+            if (Client != null && Client.State == CommunicationState.Faulted)
+            {
+                Abort();
             }
 
             //Allocate a client if none exists or the connection is closed.
@@ -180,10 +187,9 @@ namespace SharedAddin.Services
             lock (settings)
             {
                 // Doubling is based on MaxStringContentLength, and the result is written to all
-                // three limits so they stay equal. Math.Min does not guard against overflow,
-                // because settings.MaxStringContentLength * 2 can wrap negative before the
-                // comparison when the value is above int.MaxValue / 2.
-                size = Math.Min(MAX_MESSAGE_SIZE, settings.MaxStringContentLength * 2);
+                // three limits so they stay equal. The doubling is done in long arithmetic, so it
+                // cannot wrap negative before the comparison.
+                size = (int)Math.Min((long)MAX_MESSAGE_SIZE, settings.MaxStringContentLength * 2L);
                 settings.MaxBufferSize = size;
                 settings.MaxReceivedMessageSize = size;
                 settings.MaxStringContentLength = size;
@@ -344,8 +350,8 @@ namespace SharedAddin.Services
         {
             // This is how we ensure the service client actually sends the SPN.
             StringDictionary spnCache = AuthenticationManager.CustomTargetNameDictionary;
-            // The cache is keyed by the exact original address string. An existing entry is only
-            // overwritten, and a missing key is left absent.
+            // The cache is keyed by the exact original address string. An existing entry is
+            // overwritten, and a missing key is added.
             string key = pServiceAddress.OriginalString;
 
             // CustomTargetNameDictionary is not synchronized, so lock when updating.
@@ -355,6 +361,8 @@ namespace SharedAddin.Services
                 // for the service address, or else WCF HTTP will not send the SPN correctly.
                 if (spnCache.ContainsKey(key))
                     spnCache[key] = pServicePrincipalName;
+                else
+                    spnCache.Add(key, pServicePrincipalName);
             }
         }
 
