@@ -273,6 +273,8 @@ namespace SharedAddin.Settings
             UploadChunkSize = DEFAULT_UPLOAD_CHUNK_SIZE;
             AttachFileDirPath = DEFAULT_ATTACH_FILE_DIR_PATH;
             PromptWhenIrmPermUnsupported = DEFAULT_PROMPT_WHEN_IRM_PERMISSION_UNSUPPORTED;
+            UnsafeAttachmentCheck = DEFAULT_UNSAFE_ATTACHMENT_CHECK > 0;
+            SupportedAccountCheck = DEFAULT_SUPPORTED_ACCOUNT_CHECK > 0;
         }
 
         /// <summary>
