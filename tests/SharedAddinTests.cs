@@ -261,6 +261,16 @@ namespace Tests
         }
 
         [Fact]
+        public void PolicySettings_AServerPolicyDifferingOnlyInFirstVisitExpiry_IsAChangedPolicy()
+        {
+            var current = new PolicySettings(ServerPolicy.Instance.Settings);
+            var received = new PolicySettings(current) { ExpireLinkOnFirstVisit = !current.ExpireLinkOnFirstVisit };
+
+            Assert.True(current.Equals(new PolicySettings(current)));
+            Assert.False(current.Equals(received));
+        }
+
+        [Fact]
         public void CriteriaChecker_ManagesByUsagePolicy_AndAlwaysManagesInvitations()
         {
             Email email = _addin.NewEmail();

@@ -508,6 +508,7 @@ namespace SharedAddin.Settings
                      (LinkExpirationEnabled == pPolicySettings.LinkExpirationEnabled) &&
                      (LinkExpiration == pPolicySettings.LinkExpiration) &&
                      (LinkExpirationUnit == pPolicySettings.LinkExpirationUnit) &&
+                     (ExpireLinkOnFirstVisit == pPolicySettings.ExpireLinkOnFirstVisit) &&
                      (ServerUnavailableBehavior == pPolicySettings.ServerUnavailableBehavior) &&
                      (ManageEmbeddedAttachments == pPolicySettings.ManageEmbeddedAttachments) &&
                      (PickupAuthentication == pPolicySettings.PickupAuthentication) &&
