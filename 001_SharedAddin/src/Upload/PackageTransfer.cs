@@ -533,7 +533,7 @@ namespace SharedAddin.Upload
                 // If the totalFileSegmentsEnqueued is 0 after EnqueueSegments(), the file
                 // is already uploaded and this needs to be completed up and reported as
                 // having been uploaded.
-                if (totalFileSegmentsEnqueued == 0)
+                if (totalFileSegmentsEnqueued == 0 && !_fileUploadErrorThreadEvent.WaitOne(0, false))
                 {
                     _fileUploadCompleteThreadEvent.Set();
                     pPackageFile.Uploaded = true;
