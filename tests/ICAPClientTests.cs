@@ -149,6 +149,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AScanOfAPath_LeavesTheFileFree_AndAServerThatIsNotListening_IsReportedAsSuch()
+        {
+            string path = TempFile();
+            _factory.CreateClient().CheckFile(path, Settings());
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Assert.Throws<SocketException>(() => _factory.CreateClient().CheckFile(_content, Settings(pPort: closedPort)));
+        }
+
+        [Fact]
         public void ReplyWithAnHttpResponseToReqmod_IsAViolation()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

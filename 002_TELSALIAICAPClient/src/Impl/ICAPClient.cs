@@ -26,8 +26,9 @@ namespace TELSALIA.ICAP.Client.Impl
         }
         public IICAPResponse CheckFile(string filePath, IICAPSettings settings)
         {
-            // The file stream opened here is handed on and not disposed in this class.
-            return CheckFileImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), settings);
+            // The file stream opened here is disposed once the scan returns.
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return CheckFileImpl(stream, settings);
         }
         public IICAPResponse CheckFile(byte[] fileContents, IICAPSettings settings)
         {
@@ -40,13 +41,15 @@ namespace TELSALIA.ICAP.Client.Impl
         [System.Security.SecurityCritical]
         public IICAPResponse Reqmod(string filePath, IICAPSettings settings)
         {
-            return ReqmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), settings);
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return ReqmodImpl(stream, settings);
         }
         public IICAPResponse Reqmod(string filePath, string profileName)
         {
             // An unknown profile name yields null from the manager, and ReqmodImpl then throws
             // ArgumentNullException.
-            return ReqmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), profileManager.GetConfigurationProfile(profileName));
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return ReqmodImpl(stream, profileManager.GetConfigurationProfile(profileName));
         }
         public IICAPResponse Reqmod(byte[] fileContents, string profileName)
         {
@@ -66,7 +69,8 @@ namespace TELSALIA.ICAP.Client.Impl
         }
         public IICAPResponse Respmod(string filePath, IICAPSettings settings)
         {
-            return RespmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), settings);
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return RespmodImpl(stream, settings);
         }
         public IICAPResponse Respmod(byte[] fileContents, IICAPSettings settings)
         {
@@ -78,7 +82,8 @@ namespace TELSALIA.ICAP.Client.Impl
         }
         public IICAPResponse Respmod(string filePath, string profileName)
         {
-            return RespmodImpl(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), profileManager.GetConfigurationProfile(profileName));
+            using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                return RespmodImpl(stream, profileManager.GetConfigurationProfile(profileName));
         }
         public IICAPResponse Respmod(byte[] fileContents, string profileName)
         {
@@ -285,8 +290,7 @@ namespace TELSALIA.ICAP.Client.Impl
         }
 
         /// <summary>
-        /// A failed connect returns null instead of throwing, so the caller fails with
-        /// NullReferenceException on its first write.
+        /// A failed connect passes the SocketException on to the caller.
         /// </summary>
         private IStreamPair GetSocketStreamPair(IICAPSettings settings)
         {
@@ -303,8 +307,8 @@ namespace TELSALIA.ICAP.Client.Impl
             }
             catch (SocketException)
             {
+                throw;
             }
-            return null;
         }
 
         private static IICAPResponse HandleICAP204(string responseLine, ReadStream stream)
