@@ -77,11 +77,15 @@ namespace MailExpressOutlook2003Addin.GUI
         }
 
         /// <summary>
-        /// Closing the window only hides it, so the same form instance can be shown again from the
+        /// Closing the window by the user only hides it, so the same form instance can be shown again from the
         /// toolbar button.
         /// </summary>
         private void _statusForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             _statusForm.Hide();
             // Cancelling the close keeps the form from being disposed; without it, a later Show
             // would act on a disposed form.
