@@ -18,9 +18,9 @@ namespace OutlookAddIn.Entity {
             // fails on the next line.
             global::Microsoft.Office.Interop.Outlook.Attachment attachment = pAttachment as global::Microsoft.Office.Interop.Outlook.Attachment;
             PropertyAccessor propertyAccessor = attachment.PropertyAccessor;
-            string contentId = propertyAccessor.GetProperty (PR_ATTACH_CONTENT_ID) as string;
-            string contentLocation = propertyAccessor.GetProperty (PR_ATTACH_CONTENT_LOCATION) as string;
-            bool? hidden = propertyAccessor.GetProperty (PR_ATTACHMENT_HIDDEN) as bool?;
+            string contentId = GetPropertyOrNull (propertyAccessor, PR_ATTACH_CONTENT_ID) as string;
+            string contentLocation = GetPropertyOrNull (propertyAccessor, PR_ATTACH_CONTENT_LOCATION) as string;
+            bool? hidden = GetPropertyOrNull (propertyAccessor, PR_ATTACHMENT_HIDDEN) as bool?;
             // Tests run in order: hidden by-value items, then OLE objects, then anything with a
             // content ID or content location, as inline images referenced from HTML bodies have.
             if (attachment.Type == global::Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue && hidden.HasValue && hidden.Value) {
@@ -34,6 +34,15 @@ namespace OutlookAddIn.Entity {
             }
             Logger.Log.Info (string.Format ("IsEmbedded returning {0} for attachment {1}", isEmbedded.ToString (), attachment.DisplayName));
             return isEmbedded;
+        }
+
+        private static object GetPropertyOrNull(PropertyAccessor propertyAccessor, string schemaName) {
+            try {
+                return propertyAccessor.GetProperty (schemaName);
+            }
+            catch (global::System.Runtime.InteropServices.COMException) {
+                return null;
+            }
         }
     }
 }
