@@ -204,7 +204,7 @@ namespace MailExpressOutlook2010Addin
             switch (ribbonID)
             {
                 case "Microsoft.Outlook.Explorer":
-                    xml = GetResourceText("MailExpressOutlook2010Addin.GUI.ExplorerRibbon.xml");
+                    xml = TransformRibbonXml(GetResourceText("MailExpressOutlook2010Addin.GUI.ExplorerRibbon.xml"));
                     break;
 
                 case "Microsoft.Outlook.Mail.Compose":
