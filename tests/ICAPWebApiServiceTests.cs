@@ -51,9 +51,12 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Verify_ScansTheFile_AndAnswersClean()
+        public async Task Verify_ScansTheFile_AndAnswersClean_WithTheScansStatusAndHeaders()
         {
-            Assert.Equal("False;;;", await Post("icap/v1/verify"));
+            string[] parts = (await Post("icap/v1/verify")).Split(';');
+            Assert.Equal("False", parts[0]);
+            Assert.Equal("ICAP/1.0 200 OK", parts[1]);
+            Assert.Contains("ISTag:\"CI0001-XXXXXXXXX\"|", parts[2]);
         }
 
         [Fact]

@@ -29,6 +29,13 @@ namespace ICAPWebApiService.API
             try
             {
                 IICAPResponse iICAPResponse = iClient.Reqmod(filePath, settings);
+                if (iICAPResponse.IsViolation)
+                {
+                    iResponse.Violation = true.ToString();
+                }
+                iResponse.Code = iICAPResponse.ICAPResponseLine;
+                foreach (string key in iICAPResponse.ICAPResponseHeaders.Keys) 
+                    iResponse.Headers += key + ":" + iICAPResponse.ICAPResponseHeaders[key] + "|";
             }
             catch (Exception exception)
             {
