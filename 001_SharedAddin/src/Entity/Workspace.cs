@@ -36,7 +36,7 @@ namespace SharedAddin.Entity
             _fileLocker = new FileLocker();
 
             //do not provision until user has logged in sucessfully, because url is required to create workspace.
-            // P841-251: Workspace Root Path is not yet set (only set when CreateWorkspace is successful)
+            // Workspace Root Path is not yet set (only set when CreateWorkspace is successful)
             if (CreateWorkspace())
             {
                 ProvisionPackageFolderList();
@@ -144,7 +144,7 @@ namespace SharedAddin.Entity
             }
             catch (Exception e)
             {
-                Logger.Log.Warn("Resetting package file attributes", e); // P841-365 Downgraded to Warn
+                Logger.Log.Warn("Resetting package file attributes", e); // Downgraded to Warn
             }
         }
         #endregion
@@ -249,7 +249,7 @@ namespace SharedAddin.Entity
             }
             catch(Exception ex)
             {
-                Logger.Log.Warn("Still cannot delete package folder: " + di.Name + " - It will be cleaned up by the recovery process", ex); // P841-365: Downgraded to Warn
+                Logger.Log.Warn("Still cannot delete package folder: " + di.Name + " - It will be cleaned up by the recovery process", ex); // Downgraded to Warn
             }
         }
 
