@@ -189,7 +189,7 @@ namespace SharedAddin.Services
                 // Doubling is based on MaxStringContentLength, and the result is written to all
                 // three limits so they stay equal. The doubling is done in long arithmetic, so it
                 // cannot wrap negative before the comparison.
-                size = (int)Math.Min((long)MAX_MESSAGE_SIZE, settings.MaxStringContentLength * 2L);
+                size = (int)Math.Min(MAX_MESSAGE_SIZE, settings.MaxStringContentLength * 2L);
                 settings.MaxBufferSize = size;
                 settings.MaxReceivedMessageSize = size;
                 settings.MaxStringContentLength = size;
