@@ -294,21 +294,14 @@ namespace TELSALIA.ICAP.Client.Impl
         /// </summary>
         private IStreamPair GetSocketStreamPair(IICAPSettings settings)
         {
-            try
-            {
-                var tcpClient = new TcpClient();
-                tcpClient.Connect(settings.Server, settings.Port);
-                NetworkStream ns = tcpClient.GetStream();
-                // These timeouts apply to reads and writes only; Connect itself is not bounded by
-                // ConnectionTimeoutInMs.
-                ns.ReadTimeout = settings.ConnectionTimeoutInMs;
-                ns.WriteTimeout = settings.ConnectionTimeoutInMs;
-                return new NetworkStreamPair(ns);
-            }
-            catch (SocketException)
-            {
-                throw;
-            }
+            var tcpClient = new TcpClient();
+            tcpClient.Connect(settings.Server, settings.Port);
+            NetworkStream ns = tcpClient.GetStream();
+            // These timeouts apply to reads and writes only; Connect itself is not bounded by
+            // ConnectionTimeoutInMs.
+            ns.ReadTimeout = settings.ConnectionTimeoutInMs;
+            ns.WriteTimeout = settings.ConnectionTimeoutInMs;
+            return new NetworkStreamPair(ns);
         }
 
         private static IICAPResponse HandleICAP204(string responseLine, ReadStream stream)
