@@ -359,10 +359,7 @@ namespace SharedAddin.Services
             {
                 // Make sure that CustomTargetNameDictionary is updated with the right SPN
                 // for the service address, or else WCF HTTP will not send the SPN correctly.
-                if (spnCache.ContainsKey(key))
-                    spnCache[key] = pServicePrincipalName;
-                else
-                    spnCache.Add(key, pServicePrincipalName);
+                spnCache[key] = pServicePrincipalName;
             }
         }
 
