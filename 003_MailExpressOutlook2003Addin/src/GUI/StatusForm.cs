@@ -77,8 +77,8 @@ namespace MailExpressOutlook2003Addin.GUI
         }
 
         /// <summary>
-        /// Closing the window by the user only hides it, so the same form instance can be shown again from the
-        /// toolbar button.
+        /// Closing the window by the user only hides it, so the same form instance can be shown again
+        /// from the toolbar button.
         /// </summary>
         private void _statusForm_FormClosing(object sender, FormClosingEventArgs e)
         {
