@@ -15,7 +15,7 @@ namespace Tests
     public class ICAPClientTests : IClassFixture<CIcapServer>
     {
         private readonly CIcapServer _server;
-        private readonly Factory _factory = new Factory();
+        private readonly IFactory _factory = new Factory();
         // Over one 64 KiB chunk, so the body is sent in several chunks while c-icap echoes.
         private readonly byte[] _content = new byte[200 * 1024];
 
@@ -165,24 +165,26 @@ namespace Tests
         }
 
         [Fact]
-        public void ReplyWithAnHttpResponseToReqmod_IsAViolation()
+        public void ReplyWithAnHttpResponseToReqmod_IsAViolation_AndTheConnectionIsClosed()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Task responder = Task.Run(() => RespondBlocked(listener));
+            Task<bool> responder = Task.Run(() => RespondBlocked(listener));
             IICAPResponse response = _factory.CreateClient().Reqmod(_content, Settings(pPort: ((IPEndPoint)listener.LocalEndpoint).Port));
             Assert.True(response.IsViolation);
             Assert.Equal("ICAP/1.0 200 OK", response.ICAPResponseLine);
             Assert.Equal("blocked", new StreamReader(response.ResponseBodyStream).ReadToEnd());
             Assert.True(responder.Wait(10000)); // xunit1031: the responder is done by now
+            Assert.True(responder.Result);
             listener.Stop();
         }
 
         /// <summary>
         /// A minimal ICAP responder that reads the whole request up to the zero chunk and answers
-        /// with an HTTP 403 in place of the request, as a scanner that blocks content does.
+        /// with an HTTP 403 in place of the request, as a scanner that blocks content does. True
+        /// when the client then closes the connection.
         /// </summary>
-        private static void RespondBlocked(TcpListener pListener)
+        private static bool RespondBlocked(TcpListener pListener)
         {
             using (TcpClient client = pListener.AcceptTcpClient())
             using (NetworkStream stream = client.GetStream())
@@ -192,7 +194,7 @@ namespace Tests
                 while (!seen.ToString().EndsWith("\r\n0\r\n\r\n"))
                 {
                     int n = stream.Read(buffer, 0, buffer.Length);
-                    if (n == 0) return;
+                    if (n == 0) return false;
                     seen.Append(Encoding.GetEncoding("ISO-8859-1").GetString(buffer, 0, n));
                 }
                 string http = "HTTP/1.1 403 Forbidden\r\nContent-Length: 7\r\n\r\n";
@@ -200,6 +202,8 @@ namespace Tests
                     + http + "7\r\nblocked\r\n0\r\n\r\n";
                 byte[] bytes = Encoding.ASCII.GetBytes(reply);
                 stream.Write(bytes, 0, bytes.Length);
+                stream.ReadTimeout = 5000;
+                return stream.Read(buffer, 0, 1) == 0;
             }
         }
     }

@@ -2,7 +2,7 @@ namespace TELSALIA.ICAP.Client {
     /// <summary>
     /// Creates clients and settings objects without naming their concrete types.
     /// </summary>
-    interface IFactory {
+    public interface IFactory {
         IICAPClient CreateClient();
 
         IICAPSettings CreateSettings();

@@ -430,7 +430,7 @@ namespace TELSALIA.ICAP.Client.Impl
                 fileStream = new LimitedLengthStream(fileStream, settings.MaximumScanSizeInBytes);
             }
 
-            var socketStreamPair = GetSocketStreamPair(settings);
+            using var socketStreamPair = GetSocketStreamPair(settings);
 
             // The HTTP header is built first because its byte length becomes the req-body offset
             // in the ICAP header.

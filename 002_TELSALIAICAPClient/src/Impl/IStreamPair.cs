@@ -1,8 +1,8 @@
 namespace TELSALIA.ICAP.Client.Impl {
     /// <summary>
-    /// Pairs the read and write sides of one connection.
+    /// Pairs the read and write sides of one connection; disposing it closes the connection.
     /// </summary>
-    interface IStreamPair {
+    interface IStreamPair : System.IDisposable {
         ReadStream ReadStream { get; }
 
         WriteStream WriteStream { get; }
